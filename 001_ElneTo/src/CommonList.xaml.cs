@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ElneTo
+{
+    [XamlFilePath("Pages/Widgets/CommonList.xaml")]
+    public partial class CommonList : ContentView
+    {
+        // keep track of the time between taps and block any taps occurring too fast after the previous one
+        private Stopwatch tapTimer;
+
+        public CommonList()
+        {
+            InitializeComponent();
+            tapTimer = new Stopwatch();
+            tapTimer.Start();
+        }
+
+        private void OnSelection(object sender, SelectedItemChangedEventArgs e)
+        {
+            // clearing the selection below raises this event again with a null item, which ends
+            // here
+            if (e.SelectedItem == null)
+                return; //ignore when selection is reset
+            CommonListViewModel data = e.SelectedItem as CommonListViewModel;
+            ((ListView)sender).SelectedItem = null;
+            // the timer restarts only after a handler runs, so dropped taps don't lengthen the
+            // wait; taps within 400 ms of construction are also dropped
+            if (data != null && data.OnTap != null && tapTimer.ElapsedMilliseconds > 400)
+            {
+                data.OnTap();
+                tapTimer.Restart();
+            }
+        }
+
+        public void SetSource(ObservableCollection<CommonListViewModel> rows)
+        {
+            listView.ItemsSource = rows;
+        }
+
+        public void SetRefresh(Func<Task> refresh)
+        {
+            this.listView.RefreshCommand = new Command(async () =>
+            {
+                await refresh();
+                // the spinner clears only after refresh has completed
+                this.listView.IsRefreshing = false;
+            });
+        }
+
+        public void Delete(object menuItem, EventArgs e)
+        {
+            // expects ItemsSource to be the collection passed to SetSource
+            CommonListViewModel delete = (CommonListViewModel)((MenuItem)menuItem).CommandParameter;
+            ((ObservableCollection<CommonListViewModel>)listView.ItemsSource).Remove(delete);
+        }
+
+        void OnBindingContextChanged(object sender, EventArgs e)
+        {
+            base.OnBindingContextChanged();
+        }
+    }
+}

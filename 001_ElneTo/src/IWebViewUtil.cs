@@ -1,0 +1,11 @@
+namespace ElneTo
+{
+
+    /// <summary>
+    /// Clears the platform web view cache.
+    /// </summary>
+    public interface IWebViewUtil
+    {
+        void ClearWebViewCache();   
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Microsoft.AppCenter.Analytics;
+
+namespace ElneTo
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OrderSummaryRow : ContentView
+    {
+        /// <summary>
+        /// Builds one order row from an item; parentPadding is not read here.
+        /// </summary>
+        public OrderSummaryRow(int parentPadding, Item i)
+        {
+            InitializeComponent();
+
+            // A thumbnail with either a local path or a remote URL is loaded, otherwise a bundled
+            // camera icon stands in.
+            if (i.ThumbnailPhoto?.LocalPath != null || i.ThumbnailPhoto?.RemoteUrl != null)
+            {
+                photo.AddPhotoAsync(i.ThumbnailPhoto, false, false, true).Forget();
+            }
+            else
+            {
+                var camera = new Photo("Images/ico_camera", true);
+                photo.AddPhotoAsync(camera, false, false, false).Forget();
+            }
+
+            if (i.Title != null && i.Title.Length > 0)
+            {
+                this.itemTitle.Text = i.Title;
+            }
+
+            if (i.Price != null && i.Price.Length > 0)
+            {
+                string price = i.Price;
+
+                double val;
+                // TryParse uses the device's current culture, so "10.5" may fail to parse on
+                // locales with a comma decimal separator.
+                bool ok = System.Double.TryParse(price, out val);
+                if (ok)
+                {
+                    // Formatted with en-US so the symbol and separators never follow the device,
+                    // e.g. 10.5 shows as "$10.50".
+                    price = string.Format(new CultureInfo("en-US"), "{0:C2}", val);
+                }
+                else
+                {
+                    // Unparseable prices are shown raw and logged instead of failing the row.
+                    Analytics.TrackEvent("Unable to parse price", new Dictionary<string, string>() {
+                        { "price", price }
+                    });
+                }
+
+                this.priceLabel.Text = price;
+            }
+            else
+            {
+                // A null or empty price is shown as "Free", never as a blank label.
+                this.priceLabel.Text = "Free";
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace ElneTo
+{
+	/// <summary>
+	/// Empty subclass; exists as its own type.
+	/// </summary>
+	public class StatsPicker : Picker
+	{
+		public StatsPicker ()
+		{
+		}
+	}
+}
