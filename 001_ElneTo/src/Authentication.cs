@@ -47,7 +47,7 @@ namespace ElneTo {
             try {
                 jsonResponse = await LandeTor.FetchLoginUrlAndTokenAsync();
             } catch (Exception e) {
-                e.ReportError(null);
+                Common.ReportError(e, null);
                 await currPage.DisplayAlert("Error", "Unable to show you the login page due to: " + e.Message, "Try Again");
                 await SetLoginUrlTokenAndApprove(currPage);
                 return;

@@ -19,7 +19,7 @@ namespace ElneTo
         public delegate void OnErrorHandler(string errorMsg);
 
         //returns null if a node at any position doesn't exist
-        public static JToken ExtractJToken(JToken fullDynamic, string[] path)
+        public static JToken ExtractJToken(JToken fullDynamic, params string[] path)
         {            
             var currentDynamic = fullDynamic;
             foreach (var val in path)

@@ -11,6 +11,6 @@ namespace ElneTo
         void SavePrefSecure(string key, string value, string name);
         string GetPref(string key, string name);
         string GetPrefSecure(string key, string name);
-        void DeleteNamedPrefs(string name, string[] secureRecordKeys);
+        void DeleteNamedPrefs(string name, params string[] secureRecordKeys);
     }
 }

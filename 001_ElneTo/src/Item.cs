@@ -15,6 +15,10 @@ namespace ElneTo
 		public enum Status
 		{
 			ForSale,
+			// Live is the name the booth list uses for ForSale; NotSet is the value a status has
+			// until it is set, which is also ForSale's.
+			Live = ForSale,
+			NotSet = ForSale,
 			ReadyToPost,
 			MissingFields,
 			Reserved,
@@ -404,6 +408,18 @@ namespace ElneTo
 				{
 					OnPropertyChanged(nameof(MainPhotoPathOrURL));
 				}
+			}
+		}
+
+		/// <summary>
+		/// The local path, else the URL, of the first non-null photo; null when there is none.
+		/// </summary>
+		public string MainPhotoPathOrURL
+		{
+			get
+			{
+				int index = IndexOfFirstPhoto();
+				return index < 0 ? null : Photos[index].LocalPath ?? Photos[index].RemoteUrl;
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace ElneTo {
             return await SendRequestWithRetryAsync(CancellationToken.None, requestAsObject, false);
         }
 
-        public static async Task ListItemAsync(Item item, bool shouldIncludePictures) {
+        public static async Task ListItemAsync(Item item, bool shouldIncludePictures = false) {
             var authToken = Authentication.Instance.AuthToken;
             // When pictures are left out, the field is sent as an empty string, not omitted.
             object pictureDetails = shouldIncludePictures ? CreatePictureDetails(item) : "";

@@ -116,7 +116,7 @@ namespace ElneTo
 			// decimal separator, e.g. 12.5 shows as $12.50.
 			TertiaryText = sale.Total.ToString("C2", new CultureInfo("en-US"));
 
-			if (sale.Status == SaleStatus.PaymentPending)
+			if (sale.Status == OrderStatus.AwaitingPayment)
 			{
 				TertiaryText += " (awaiting payment)";
 			}
