@@ -56,7 +56,7 @@ namespace ElneTo
         }
         public void SetArrowDown()
         {
-            this.arrowLabel.Text = "&#x25BC;";
+            this.arrowLabel.Text = "\u25BC";
         }
     }
 }

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElneTo
 {
-    [XamlFilePath("Pages/Widgets/CommonList.xaml")]
     public partial class CommonList : ContentView
     {
         // keep track of the time between taps and block any taps occurring too fast after the previous one
@@ -53,7 +52,7 @@ namespace ElneTo
             });
         }
 
-        public void Delete(object menuItem, EventArgs e)
+        public void Delete(object menuItem, EventArgs e = null)
         {
             // expects ItemsSource to be the collection passed to SetSource
             CommonListViewModel delete = (CommonListViewModel)((MenuItem)menuItem).CommandParameter;
@@ -63,6 +62,22 @@ namespace ElneTo
         void OnBindingContextChanged(object sender, EventArgs e)
         {
             base.OnBindingContextChanged();
+
+            // the row's context actions are its view model's menu items; each carries the view
+            // model as CommandParameter, which Delete and the item handlers read back. An item
+            // with no text is a menu the row does not offer.
+            ViewCell cell = (ViewCell)sender;
+            cell.ContextActions.Clear();
+            CommonListViewModel model = cell.BindingContext as CommonListViewModel;
+            if (model == null)
+                return;
+            foreach (MenuItem action in new[] { model.ContextAction1, model.ContextAction2 })
+            {
+                if (action == null || action.Text == null)
+                    continue;
+                action.CommandParameter = model;
+                cell.ContextActions.Add(action);
+            }
         }
     }
 }

@@ -223,7 +223,7 @@ namespace ElneTo
             freeShippingContainer.Children.Add(freeWidget);
             if (item.DomesticShipping.FreeShippingService != null)
             {
-                freeShipping.Check(animate: false);
+                freeShipping.Check(false);
             }
 
             foreach (var widget in flatRateWidgets)
@@ -250,7 +250,7 @@ namespace ElneTo
             // rate.
             if (item.DomesticShipping.PaidServices != null && item.DomesticShipping.PaidServices.Count() > 0 && item.DomesticShipping.PaymentType == ShippingPaymentType.FlatRate)
             {
-                flatRateShipping.Check(animate: false);
+                flatRateShipping.Check(false);
             }
         }
 

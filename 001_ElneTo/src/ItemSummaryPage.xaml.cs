@@ -111,7 +111,7 @@ namespace ElneTo
 #pragma warning disable CS4014
                 // The photo loads in the background so the rest of the summary can fill in without
                 // waiting for it.
-                this.mainPhoto.AddPhotoAsync(photo, useRoundedCorners: false, remainColored: false, enableTap: true).Forget();
+                this.mainPhoto.AddPhotoAsync(photo, isMain: false, shouldShowDelete: false, shouldMakeSquare: true).Forget();
 #pragma warning restore CS4014
             }
             else

@@ -119,7 +119,7 @@ namespace ElneTo
                         if (t.ContainsNewEmail) {
                             await t.MarkRead();
                         } 
-                    }, contextActions: new List<MenuItem> { deleteItem });
+                    }, onContextActions: new List<MenuItem> { deleteItem });
                     threadModels.Add(model);
                 }
             }

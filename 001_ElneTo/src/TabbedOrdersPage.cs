@@ -105,9 +105,9 @@ namespace ElneTo {
 					var vm = new SaleViewModel();
 					vm.ConvertModel(sale,
 						// We want to go to an order summary page for the order when clicked
-						navigateToSummary: async () => await NavigateTo(Navigation, new OrderSummaryPage(sale)),
+						onTap: async () => await NavigateTo(Navigation, new OrderSummaryPage(sale)),
 
-						menuItems: new List<MenuItem>() { menuItem }
+						onContextActions: new List<MenuItem>() { menuItem }
 					);
 					sources.Add(vm);
 				}
@@ -173,9 +173,9 @@ namespace ElneTo {
 					var vm = new OfferViewModel();
 					vm.ConvertModel(offer,
 						// We want to go the an offer summary page when we're clicked
-						navigateToSummary: async () => await NavigateTo(Navigation, new OrderSummaryPage(offer)),
+						onTap: async () => await NavigateTo(Navigation, new OrderSummaryPage(offer)),
 
-						menuItems: new List<MenuItem>() { menuItem }
+						onContextActions: new List<MenuItem>() { menuItem }
 					);
 					sources.Add(vm);
 				}
@@ -256,8 +256,8 @@ namespace ElneTo {
 				// visible tab.
 				ordersPagination.Content = null;
 				ordersPagination.Content = Common.BuildPageArrows(
-					paginator: orders.Offers,
-					onPageSelect: newPageNum => {
+					container: orders.Offers,
+					reloadItems: newPageNum => {
 						// Changing page goes through a full Refresh, which reloads the data and
 						// redraws both lists and the arrows.
 						orders.Offers.CurrPage = newPageNum;
@@ -273,8 +273,8 @@ namespace ElneTo {
 
 				ordersPagination.Content = null;
 				ordersPagination.Content = Common.BuildPageArrows(
-					paginator: orders.Sales,
-					onPageSelect: newPageNum => {
+					container: orders.Sales,
+					reloadItems: newPageNum => {
 						orders.Sales.CurrPage = newPageNum;
 						TaskExtensions.Forget(Refresh());
 					}
