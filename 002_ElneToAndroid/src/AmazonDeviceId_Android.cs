@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using static ElneTo.Android.GoogleCloudMessagingUtil;
 
+[assembly: Dependency(typeof(ElneTo.Android.AmazonDeviceId_Android))]
 namespace ElneTo.Android
 {
 	public class AmazonDeviceId_Android : IAmazonDeviceId

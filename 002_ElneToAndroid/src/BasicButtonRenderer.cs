@@ -7,10 +7,11 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using static Android.Support.V4.Content.Res.ResourcesCompat;
+using static AndroidX.Core.Content.Resources.ResourcesCompat;
 using View = Xamarin.Forms.View;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
+[assembly: ExportRenderer(typeof(ElneTo.BasicButton), typeof(ElneTo.Android.BasicButtonRenderer))]
 namespace ElneTo.Android
 {
 	public class BasicButtonRenderer : ViewRenderer

@@ -2,6 +2,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ElneTo.BmailEditor), typeof(ElneTo.Android.BmailEditorRenderer))]
 namespace ElneTo.Android
 {
 	public class BmailEditorRenderer : EditorRenderer

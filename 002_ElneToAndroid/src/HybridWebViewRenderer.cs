@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Webkit;
 using System.Collections.Generic;
 
+[assembly: ExportRenderer(typeof(ElneTo.HybridWebView), typeof(ElneTo.Android.HybridWebViewRenderer))]
 namespace ElneTo.Android
 {
     internal class RunLoadURL : Java.Lang.Object, Java.Lang.IRunnable

@@ -6,7 +6,7 @@ using Android.Content.PM;
 using Android.Database;
 using Android.OS;
 using Android.Provider;
-using Android.Support.V4.App;
+using AndroidX.Core.App;
 using Android.Widget;
 using ElneTo.Android;
 using Java.IO;
@@ -30,7 +30,7 @@ namespace ElneTo.Android
         {
             base.OnCreate(bundle);
 
-            Popup.Init(this, bundle);
+            Popup.Init(this);
 
             // Density converts pixels to device-independent units; at density 2.0 a 1080 pixel
             // wide screen gives ScreenWidth 540.

@@ -5,6 +5,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ElneTo.MeasuredLabel), typeof(ElneTo.Android.MeasuredLabelRenderer))]
 namespace ElneTo.Android
 {
 	public class MeasuredLabelRenderer : LabelRenderer

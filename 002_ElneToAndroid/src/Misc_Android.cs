@@ -8,6 +8,7 @@ using Android.Util;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ElneTo.Android.Misc_Android))]
 namespace ElneTo.Android
 {
 	public class Misc_Android : IMisc

@@ -12,6 +12,7 @@ using Xamarin.Forms.Platform.Android;
 using AApplication = Android.App.Application;
 using Android.Net;
 
+[assembly: Dependency(typeof(ElneTo.Android.NavUtil_Android))]
 namespace ElneTo.Android
 {
 	public class NavUtil_Android : INavUtil

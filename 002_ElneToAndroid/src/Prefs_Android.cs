@@ -2,6 +2,7 @@ using System.Text;
 using Android.App;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElneTo.Android.Prefs_Android))]
 namespace ElneTo.Android
 {
 	//this is the Android implementation of Prefs 
@@ -35,7 +36,7 @@ namespace ElneTo.Android
 			return Application.Context.GetSharedPreferences(name, FileCreationMode.Private).GetString(key, null);
 		}
 
-		public int GetIntPref(string key, string name, int defaultVal)
+		public int GetIntPref(string key, string name, int defaultVal = 0)
 		{
 
 			return Application.Context.GetSharedPreferences(name, FileCreationMode.Private).GetInt(key, defaultVal);
@@ -47,7 +48,7 @@ namespace ElneTo.Android
 			return securePrefs.GetString(key);
 		}
 
-		public void DeleteNamedPrefs(string name, string[] secureRecordKeys)
+		public void DeleteNamedPrefs(string name, params string[] secureRecordKeys)
 		{
 			//nothing secure to be handled on android
 			ISharedPreferencesEditor editor = Application.Context.GetSharedPreferences(name, FileCreationMode.Private).Edit();

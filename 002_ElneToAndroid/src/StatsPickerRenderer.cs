@@ -4,6 +4,7 @@ using Android.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ElneTo.StatsPicker), typeof(ElneTo.Android.StatsPickerRenderer))]
 namespace ElneTo.Android
 {
 	public class StatsPickerRenderer : PickerRenderer

@@ -2,6 +2,7 @@ using Android.Webkit;
 using Xamarin.Forms;
 using static ElneTo.Common;
 
+[assembly: Dependency(typeof(ElneTo.Android.WebViewUtil_Android))]
 namespace ElneTo.Android
 {
 	public class WebViewUtil_Android : IWebViewUtil
