@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace ElneTo.Models
+{
+	/// <summary>
+	/// Amazon SNS endpoints (the "Amazon device ID") for a push token: create, check, update and
+	/// delete. IsAmazonDeviceIdEnabled gives the endpoint's attributes, or null when it cannot be read.
+	/// </summary>
+	public interface IAwsClient
+	{
+		Task<string> CreateAmazonDeviceIdAsync(string gcmId);
+		Task<Dictionary<string, string>> IsAmazonDeviceIdEnabled(string deviceId);
+		Task UpdateDeviceId(string gcmId, string amazonDeviceId);
+		Task DeleteDeviceId(string deviceId);
+	}
+}
