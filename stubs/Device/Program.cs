@@ -17,6 +17,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElneTo;
 using Xamarin.Forms;
+using Thread = System.Threading.Thread;
 using Xamarin.Forms.Internals;
 
 namespace DeviceStandIn

@@ -39,7 +39,7 @@ namespace DeviceStandIn
         List<Page> appeared = new List<Page>();
         List<Line> lines = new List<Line>();
         List<Act> acts = new List<Act>();
-        bool inert;
+        bool inert, collecting;
 
         static Page Main => Application.Current?.MainPage;
 
@@ -239,7 +239,7 @@ namespace DeviceStandIn
 
         int Add(Act act)
         {
-            if (inert)
+            if (inert || collecting)
                 return 0;
             acts.Add(act);
             return acts.Count;
@@ -266,7 +266,7 @@ namespace DeviceStandIn
             var tap = Tapper(element);
             if (tap != null)
             {
-                int num = Add(new Act { Tap = tap, Enabled = Enabled(element) });
+                int num = collecting ? -1 : Add(new Act { Tap = tap, Enabled = Enabled(element) });
                 Out(depth, num, "[" + (OwnText(element) ?? InnerText(element)) + "]" + Off(element));
                 TakeTexts(() => { foreach (var child in Children(element)) Walk(child, depth + 1); });
                 return;
@@ -281,7 +281,7 @@ namespace DeviceStandIn
                     Out(depth, 0, "[busy]");
             }
             else if (element is WebView web)
-                Out(depth, 0, "[web " + Web.Shown(web) + "]");
+                Out(depth, 0, "[web" + (string.IsNullOrEmpty(Web.Shown(web)) ? "" : " " + Web.Shown(web)) + "]");
             else if (element is Entry || element is Editor || element is SearchBar)
             {
                 var input = (InputView)element;
@@ -308,9 +308,12 @@ namespace DeviceStandIn
                 List(list, depth);
             else
             {
+                // A wrapper of one view (ContentView, ScrollView, Frame, ...) does not indent it.
+                var children = Children(element).ToList();
                 Text(depth, OwnText(element));
-                foreach (var child in Children(element))
-                    Walk(child, depth + 1);
+                int inner = children.Count(c => c is VisualElement v && v.IsVisible) > 1 ? depth + 1 : depth;
+                foreach (var child in children)
+                    Walk(child, inner);
             }
         }
 
@@ -368,20 +371,22 @@ namespace DeviceStandIn
             return "";
         }
 
-        /// <summary>The texts inside a tappable view, else its images, else its class.</summary>
+        /// <summary>The texts inside a tappable view, else those of tappable views in it, else its images, else its class.</summary>
         string InnerText(Element element)
         {
             int mark = lines.Count;
-            bool wasInert = inert;
-            inert = true;
+            bool was = collecting;
+            collecting = true;
             foreach (var child in Children(element))
                 Walk(child, 0);
-            inert = wasInert;
-            var texts = lines.Skip(mark).Select(l => l.Text).ToList();
+            collecting = was;
+            var inside = lines.Skip(mark).ToList();
             lines.RemoveRange(mark, lines.Count - mark);
-            var words = texts.Where(t => !t.StartsWith("[image ")).ToList();
+            var words = inside.Where(l => l.Num == 0 && !l.Text.StartsWith("[image ")).Select(l => l.Text).ToList();
             if (words.Count == 0)
-                words = texts.Select(t => t.Substring(7, t.Length - 8)).ToList();
+                words = inside.Where(l => l.Num != 0).Select(l => l.Text.Substring(1, l.Text.LastIndexOf(']') - 1)).ToList();
+            if (words.Count == 0)
+                words = inside.Select(l => l.Text.Substring(7, l.Text.Length - 8)).ToList();
             return words.Count > 0 ? string.Join(" ", words) : element.GetType().Name;
         }
 
@@ -435,7 +440,7 @@ namespace DeviceStandIn
             string.Join(" ", ((IElementController)view.Parent)?.LogicalChildren.OfType<Label>().Where(l => l.IsVisible).Select(LabelText).Where(t => t != "") ?? new string[0]);
 
         static string Image(ImageSource source) =>
-            source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source is FontImageSource font ? Clean(font.Glyph) : source == null ? "none" : source.GetType().Name;
+            source is FileImageSource file ? System.IO.Path.GetFileName(file.File) : source is UriImageSource uri ? uri.Uri?.ToString() : source is FontImageSource font ? Clean(font.Glyph) : source == null ? "none" : source.GetType().Name;
 
         /// <summary>One line of text: line breaks become spaces, icon-font glyphs (private use) become \uXXXX.</summary>
         static string Clean(string text)

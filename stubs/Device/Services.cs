@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElneTo;
 using Xamarin.Forms;
+using Thread = System.Threading.Thread;
 
 namespace DeviceStandIn
 {
