@@ -69,7 +69,16 @@ namespace DeviceStandIn
             while (true)
             {
                 Settle(screen);
-                var lines = Ui.Invoke(screen.Render);
+                List<string> lines;
+                try
+                {
+                    lines = Ui.Invoke(screen.Render);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Exception on the UI thread: " + e);
+                    lines = new List<string> { "== (the page could not be drawn)" };
+                }
                 if (error != null)
                     Console.WriteLine("?? " + error);
                 foreach (var line in lines)

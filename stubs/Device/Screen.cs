@@ -159,44 +159,52 @@ namespace DeviceStandIn
             foreach (var page in Enumerable.Reverse(before))
                 if (!drawn.Contains(page))
                 {
-                    page.SendDisappearing();
+                    Safe(page.SendDisappearing);
                     changed = true;
                 }
             foreach (var page in drawn)
                 if (!before.Contains(page))
                 {
                     page.IsPlatformEnabled = true;
-                    page.SendAppearing();
+                    Safe(page.SendAppearing);
                     changed = true;
                 }
-
-            var screen = new Rectangle(0, 0, App.ScreenWidth, App.ScreenHeight);
             foreach (var page in drawn)
-            {
-                var elements = Descendants(page).ToList();
-                bool fresh = false;
-                foreach (var visual in elements.OfType<VisualElement>())
-                    if (!visual.IsPlatformEnabled)
-                        visual.IsPlatformEnabled = fresh = true;
-                if (fresh)
-                {
-                    if (page.Bounds != screen)
-                        page.Layout(screen);
-                    else
-                        page.ForceLayout();
-                    foreach (var element in elements)
-                    {
-                        if (element is ViewCell cell && cell.View != null && cell.View.Width <= 0)
-                            cell.View.Layout(new Rectangle(0, 0, screen.Width, cell.Height > 0 ? cell.Height : 60));
-                        else if (element is Layout layout && layout.Width > 0)
-                            layout.ForceLayout();
-                    }
-                }
-                foreach (var web in elements.OfType<WebView>())
-                    fresh |= Web.Update(web);
-                changed |= fresh;
-            }
+                Safe(() => changed |= Draw(page));
             return changed;
+        }
+
+        static void Safe(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Console.Error.WriteLine("Exception on the UI thread: " + e); }
+        }
+
+        static bool Draw(Page page)
+        {
+            var screen = new Rectangle(0, 0, App.ScreenWidth, App.ScreenHeight);
+            var elements = Descendants(page).ToList();
+            bool fresh = false;
+            foreach (var visual in elements.OfType<VisualElement>())
+                if (!visual.IsPlatformEnabled)
+                    visual.IsPlatformEnabled = fresh = true;
+            if (fresh)
+            {
+                if (page.Bounds != screen)
+                    page.Layout(screen);
+                else
+                    page.ForceLayout();
+                foreach (var element in elements)
+                {
+                    if (element is ViewCell cell && cell.View != null && cell.View.Width <= 0)
+                        cell.View.Layout(new Rectangle(0, 0, screen.Width, cell.Height > 0 ? cell.Height : 60));
+                    else if (element is Layout layout && layout.Width > 0)
+                        layout.ForceLayout();
+                }
+            }
+            foreach (var web in elements.OfType<WebView>())
+                fresh |= Web.Update(web);
+            return fresh;
         }
 
         public List<string> Render()
