@@ -42,19 +42,12 @@ namespace DeviceStandIn
         /// <summary>The sizes Xamarin.Forms' Android platform gives.</summary>
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
-            switch (size)
+            return size switch
             {
-                case NamedSize.Micro: return useOldSizes ? 9 : 10;
-                case NamedSize.Small: return useOldSizes ? 12 : 14;
-                case NamedSize.Medium: return useOldSizes ? 14 : 17;
-                case NamedSize.Large: return useOldSizes ? 18 : 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Header: return 96;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
-                default: return typeof(InputView).IsAssignableFrom(targetElementType) ? 18 : 14;
-            }
+                NamedSize.Micro => useOldSizes ? 9 : 10, NamedSize.Small => useOldSizes ? 12 : 14, NamedSize.Medium => useOldSizes ? 14 : 17,
+                NamedSize.Large => useOldSizes ? 18 : 22, NamedSize.Body => 16, NamedSize.Caption => 12, NamedSize.Header => 96,
+                NamedSize.Title => 24, NamedSize.Subtitle => 16, _ => typeof(InputView).IsAssignableFrom(targetElementType) ? 18 : 14,
+            };
         }
 
         public Color GetNamedColor(string name) => Color.Default;
@@ -103,16 +96,8 @@ namespace DeviceStandIn
     {
         Timer timer;
 
-        protected override void EnableTimer()
-        {
-            timer = new Timer(_ => Program.Ui.Post(__ => SendSignals(), null), null, 16, 16);
-        }
-
-        protected override void DisableTimer()
-        {
-            timer?.Dispose();
-            timer = null;
-        }
+        protected override void EnableTimer() => timer = new Timer(_ => Program.Ui.Post(__ => SendSignals(), null), null, 16, 16);
+        protected override void DisableTimer() => timer?.Dispose();
     }
 
     /// <summary>A 1080 x 1920 screen at density 2.</summary>
@@ -140,9 +125,7 @@ namespace DeviceStandIn
         public static readonly HttpMessageHandler ForApp = new Http(new HttpClientHandler());
         public static readonly HttpClient Downloads = new HttpClient(new Http(new HttpClientHandler()));
 
-        public Http(HttpMessageHandler inner) : base(inner)
-        {
-        }
+        public Http(HttpMessageHandler inner) : base(inner) { }
 
         public static Uri Rewrite(Uri uri) => uri.IsAbsoluteUri && uri.Host == "api.belbenix.example" ? new Uri(Program.Server + uri.PathAndQuery) : uri;
 
@@ -169,10 +152,7 @@ namespace DeviceStandIn
     /// </summary>
     static class Web
     {
-        class State
-        {
-            public string Wanted, Current;
-        }
+        class State { public string Wanted, Current; }
 
         static readonly ConditionalWeakTable<WebView, State> states = new ConditionalWeakTable<WebView, State>();
         static HttpClient client = NewClient();

@@ -40,11 +40,8 @@ namespace DeviceStandIn
         public static List<string> TakeNotes()
         {
             lock (notes)
-            {
-                var taken = notes.ToList();
-                notes.Clear();
-                return taken;
-            }
+                try { return notes.ToList(); }
+                finally { notes.Clear(); }
         }
 
         static int Main()
@@ -178,10 +175,7 @@ namespace DeviceStandIn
             queue.Add(() => d(state));
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            Invoke(() => { d(state); return true; });
-        }
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return true; });
 
         public override SynchronizationContext CreateCopy() => this;
 

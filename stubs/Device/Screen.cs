@@ -14,27 +14,15 @@ namespace DeviceStandIn
 {
     class UserError : Exception
     {
-        public UserError(string message) : base(message)
-        {
-        }
+        public UserError(string message) : base(message) { }
     }
 
     /// <summary>What a numbered element does; Hint says how to use it ("a button: tap {N}").</summary>
-    class Act
-    {
-        public Action Tap, Pull;
-        public Action<string> Type, Pick;
-        public bool Enabled = true;
-        public string Hint = "a button: tap {N}";
-    }
+    class Act { public Action Tap, Pull; public Action<string> Type, Pick; public bool Enabled = true; public string Hint = "a button: tap {N}"; }
 
     class Screen
     {
-        struct Line
-        {
-            public int Depth, Num;
-            public string Text;
-        }
+        struct Line { public int Depth, Num; public string Text; }
 
         List<Page> appeared = new List<Page>();
         List<Line> lines = new List<Line>();
@@ -43,13 +31,7 @@ namespace DeviceStandIn
 
         static Page Main => Application.Current?.MainPage;
 
-        static bool IsPopup(Page page)
-        {
-            for (var type = page.GetType(); type != null; type = type.BaseType)
-                if (type.FullName == "Rg.Plugins.Popup.Pages.PopupPage")
-                    return true;
-            return false;
-        }
+        static bool IsPopup(Page page) => page.GetType().FullName == "Rg.Plugins.Popup.Pages.PopupPage" || page.GetType().BaseType?.FullName == "Rg.Plugins.Popup.Pages.PopupPage";
 
         /// <summary>The pages drawn: the top modal page (and what is under a popup), else MainPage, with the pages inside.</summary>
         static List<Page> Drawn()
@@ -73,19 +55,8 @@ namespace DeviceStandIn
                 return;
             pages.Add(page);
             if (page is MasterDetailPage md)
-            {
                 Collect(md.Master, pages);
-                Collect(md.Detail, pages);
-            }
-            else if (page is FlyoutPage flyout)
-            {
-                Collect(flyout.Flyout, pages);
-                Collect(flyout.Detail, pages);
-            }
-            else if (page is NavigationPage nav)
-                Collect(nav.CurrentPage, pages);
-            else if (page is MultiPage<Page> multi)
-                Collect(multi.CurrentPage, pages);
+            Collect((page as MasterDetailPage)?.Detail ?? (page as NavigationPage)?.CurrentPage, pages);
         }
 
         /// <summary>From the top modal page or MainPage down to the page shown (a menu while it is open).</summary>
@@ -95,10 +66,7 @@ namespace DeviceStandIn
             for (var page = Main?.Navigation.ModalStack.LastOrDefault() ?? Main; page != null;)
             {
                 chain.Add(page);
-                page = page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail)
-                    : page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail)
-                    : page is NavigationPage nav ? nav.CurrentPage
-                    : page is MultiPage<Page> multi ? multi.CurrentPage : null;
+                page = page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : (page as NavigationPage)?.CurrentPage;
             }
             return chain;
         }
@@ -129,14 +97,13 @@ namespace DeviceStandIn
         {
             var rows = new List<(Cell, int, int)>();
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            if (!list.IsGroupingEnabled)
-            {
-                for (int i = 0; i < items.Count; i++)
-                    rows.Add((items[i], -1, i));
-                return rows;
-            }
             for (int g = 0; g < items.Count; g++)
             {
+                if (!list.IsGroupingEnabled)
+                {
+                    rows.Add((items[g], -1, g));
+                    continue;
+                }
                 var group = items.GetGroup(g);
                 rows.Add((group.HeaderContent, g, -1));
                 for (int i = 0; i < group.Count; i++)
@@ -156,19 +123,14 @@ namespace DeviceStandIn
             var drawn = Drawn();
             var before = appeared;
             appeared = drawn;
-            foreach (var page in Enumerable.Reverse(before))
-                if (!drawn.Contains(page))
-                {
-                    Safe(page.SendDisappearing);
-                    changed = true;
-                }
-            foreach (var page in drawn)
-                if (!before.Contains(page))
-                {
-                    page.IsPlatformEnabled = true;
-                    Safe(page.SendAppearing);
-                    changed = true;
-                }
+            foreach (var page in Enumerable.Reverse(before).Where(p => !drawn.Contains(p)))
+                Safe(page.SendDisappearing);
+            foreach (var page in drawn.Where(p => !before.Contains(p)))
+            {
+                page.IsPlatformEnabled = true;
+                Safe(page.SendAppearing);
+            }
+            changed = !before.SequenceEqual(drawn);
             foreach (var page in drawn)
                 Safe(() => changed |= Draw(page));
             return changed;
@@ -284,10 +246,7 @@ namespace DeviceStandIn
             else if (element is Image image)
                 Out(depth, 0, "[image " + Image(image.Source) + "]");
             else if (element is ActivityIndicator busy)
-            {
-                if (busy.IsRunning)
-                    Out(depth, 0, "[busy]");
-            }
+                Text(depth, busy.IsRunning ? "[busy]" : null);
             else if (element is WebView web)
                 Out(depth, 0, "[web" + (string.IsNullOrEmpty(Web.Shown(web)) ? "" : " " + Web.Shown(web)) + "]");
             else if (element is Entry || element is Editor || element is SearchBar)
@@ -303,9 +262,6 @@ namespace DeviceStandIn
             else if (element is Switch toggle)
                 Out(depth, Add(new Act { Tap = () => toggle.IsToggled = !toggle.IsToggled, Enabled = toggle.IsEnabled }),
                     (toggle.IsToggled ? "(on) " : "(off) ") + SiblingText(toggle) + Off(toggle));
-            else if (element is CheckBox check)
-                Out(depth, Add(new Act { Tap = () => check.IsChecked = !check.IsChecked, Enabled = check.IsEnabled }),
-                    (check.IsChecked ? "(on) " : "(off) ") + SiblingText(check) + Off(check));
             else if (element is Picker picker)
             {
                 var chosen = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "";
@@ -348,16 +304,9 @@ namespace DeviceStandIn
 
         void Row(ListView list, Cell cell, int group, int index, int depth)
         {
-            if (cell == null)
-                return;
-            if (index < 0)
+            if (cell == null || index < 0)
             {
-                Text(depth, "-- " + CellText(cell, depth));
-                return;
-            }
-            if (cell is SwitchCell switchCell)
-            {
-                Out(depth, Add(new Act { Tap = () => switchCell.On = !switchCell.On, Enabled = cell.IsEnabled }), (switchCell.On ? "(on) " : "(off) ") + Clean(switchCell.Text));
+                Text(depth, cell == null ? null : "-- " + CellText(cell, depth));
                 return;
             }
             var controller = (IListViewController)list;
@@ -405,8 +354,6 @@ namespace DeviceStandIn
         {
             if (element is Button button)
                 return ((IButtonController)button).SendClicked;
-            if (element is ImageButton imageButton)
-                return ((IButtonController)imageButton).SendClicked;
             if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 return () => { foreach (var t in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) t.SendTapped(view); };
             // Views whose renderer raises a click event of their own (001's BasicButton, GestureFrame, ...).
@@ -513,8 +460,6 @@ namespace DeviceStandIn
             var modal = Main.Navigation.ModalStack.LastOrDefault();
             if (modal == null && Main is MasterDetailPage md && md.IsPresented)
                 md.IsPresented = false;
-            else if (modal == null && Main is FlyoutPage flyout && flyout.IsPresented)
-                flyout.IsPresented = false;
             else if (!(modal ?? Main).SendBackButtonPressed() && modal != null)
                 Main.Navigation.PopModalAsync();
         }
@@ -529,37 +474,17 @@ namespace DeviceStandIn
                 var verb = parts[0].ToLowerInvariant();
                 if (Dialogs.Open.Count > 0 && verb != "tap" && verb != "back" && verb != "files")
                     throw new UserError("a dialog is open: tap one of its buttons, or back");
-                Act act;
                 switch (verb)
                 {
-                    case "tap":
-                        act = Get(parts, a => a.Tap);
-                        act.Tap();
-                        break;
-                    case "type":
-                        act = Get(parts, a => a.Type);
-                        act.Type(parts.Length > 2 ? parts[2] : "");
-                        break;
-                    case "pick":
-                        act = Get(parts, a => a.Pick);
-                        if (parts.Length < 3)
-                            throw new UserError("pick N CHOICE");
-                        act.Pick(parts[2]);
-                        break;
-                    case "pull":
-                        act = Get(parts, a => a.Pull);
-                        act.Pull();
-                        break;
-                    case "back":
-                        Back();
-                        break;
+                    case "tap": Get(parts, a => a.Tap).Tap(); break;
+                    case "type": Get(parts, a => a.Type).Type(parts.Length > 2 ? parts[2] : ""); break;
+                    case "pick": Get(parts, a => a.Pick).Pick(parts.Length > 2 ? parts[2] : ""); break;
+                    case "pull": Get(parts, a => a.Pull).Pull(); break;
+                    case "back": Back(); break;
                     case "menu":
-                        if (Main is MasterDetailPage md)
-                            md.IsPresented = !md.IsPresented;
-                        else if (Main is FlyoutPage flyout)
-                            flyout.IsPresented = !flyout.IsPresented;
-                        else
+                        if (!(Main is MasterDetailPage md))
                             throw new UserError("this page has no menu");
+                        md.IsPresented = !md.IsPresented;
                         break;
                     case "files":
                         if (ImageUtil.Wanted == null)
@@ -571,14 +496,8 @@ namespace DeviceStandIn
                         throw new UserError("unknown command " + parts[0] + " (tap N, type N TEXT, pick N CHOICE, pull N, back, menu, files PATH..., quit)");
                 }
             }
-            catch (UserError e)
-            {
-                return e.Message;
-            }
-            catch (Exception e)
-            {
-                Console.Error.WriteLine("Exception on the UI thread: " + (e is TargetInvocationException t ? t.InnerException : e));
-            }
+            catch (UserError e) { return e.Message; }
+            catch (Exception e) { Console.Error.WriteLine("Exception on the UI thread: " + (e is TargetInvocationException t ? t.InnerException : e)); }
             return null;
         }
 

@@ -152,24 +152,13 @@ namespace DeviceStandIn
         public static void Answer(List<string> paths)
         {
             var then = answer;
-            Wanted = null;
-            answer = null;
-            try
-            {
-                then(paths);
-            }
-            catch (Exception e)
-            {
-                // MainActivity shows any failure reading the pictures in a toast.
-                Program.Note("Unable to open, error:" + e.Message);
-            }
+            Want(null, null);
+            // MainActivity shows any failure reading the pictures in a toast.
+            try { then(paths); }
+            catch (Exception e) { Program.Note("Unable to open, error:" + e.Message); }
         }
 
-        static void Want(string what, Action<List<string>> then)
-        {
-            Wanted = what;
-            answer = then;
-        }
+        static void Want(string what, Action<List<string>> then) => (Wanted, answer) = (what, then);
 
         public ImageInfo ResizeAndSave(string imagePath, int largestDimension)
         {
@@ -223,17 +212,9 @@ namespace DeviceStandIn
     class DeviceIds : IAmazonDeviceId
     {
         const string Key = "currAmazonDeviceIdKey", Name = "NotificationsPrefsName";
-        static readonly object gate = new object();
         static Action onSaved;
 
-        public string DeviceId
-        {
-            get
-            {
-                lock (gate)
-                    return new Prefs().GetPref(Key, Name);
-            }
-        }
+        public string DeviceId => new Prefs().GetPref(Key, Name);
 
         public Task CreateAmazonDeviceId(string platformSpecificCloudId)
         {
@@ -244,20 +225,13 @@ namespace DeviceStandIn
 
         public void RunWhenDeviceIdIsSaved(Action action)
         {
-            lock (gate)
-            {
-                if (DeviceId != null)
-                {
-                    action();
-                    return;
-                }
+            if (DeviceId != null)
+                action();
+            else
                 onSaved = action;
-            }
         }
 
         /// <summary>The id is always obtained here, so the action never runs.</summary>
-        public void RunIfDeviceIdCannotBeObtained(Action action)
-        {
-        }
+        public void RunIfDeviceIdCannotBeObtained(Action action) { }
     }
 }
