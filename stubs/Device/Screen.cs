@@ -274,7 +274,7 @@ namespace DeviceStandIn
             {
                 // A wrapper of one view (ContentView, ScrollView, Frame, ...) does not indent it.
                 var children = Children(element).ToList();
-                Text(depth, OwnText(element));
+                Text(depth, OwnText(element) ?? (Icon(element) == null ? null : "[image " + Icon(element) + "]"));
                 int inner = children.Count(c => c is VisualElement v && v.IsVisible) > 1 ? depth + 1 : depth;
                 foreach (var child in children)
                     Walk(child, inner);
@@ -328,7 +328,7 @@ namespace DeviceStandIn
             return "";
         }
 
-        /// <summary>The texts inside a tappable view, else those of tappable views in it, else its images, else its class.</summary>
+        /// <summary>The texts inside a tappable view, else those of tappable views in it, else its images or icon, else its class.</summary>
         string InnerText(Element element)
         {
             int mark = lines.Count;
@@ -344,7 +344,7 @@ namespace DeviceStandIn
                 words = inside.Where(l => l.Num != 0).Select(l => l.Text.Substring(1, l.Text.LastIndexOf(']') - 1)).ToList();
             if (words.Count == 0)
                 words = inside.Select(l => l.Text.Substring(7, l.Text.Length - 8)).ToList();
-            return words.Count > 0 ? string.Join(" ", words) : element.GetType().Name;
+            return words.Count > 0 ? string.Join(" ", words) : Icon(element) ?? element.GetType().Name;
         }
 
         static readonly string[] ClickEvents = { "Clicked", "OnClicked", "Click", "Tap", "Tapped" };
@@ -374,6 +374,14 @@ namespace DeviceStandIn
                         : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
             }
             return null;
+        }
+
+        /// <summary>The image of a view drawn by its own renderer (as BasicButton's LeftIcon).</summary>
+        static string Icon(Element element)
+        {
+            var icon = element.GetType().GetProperties().Where(p => typeof(ImageSource).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+                .Select(p => p.GetValue(element) as ImageSource).FirstOrDefault(i => i != null);
+            return icon == null ? null : Image(icon);
         }
 
         static bool Enabled(Element element) => !(element is VisualElement visual) || visual.IsEnabled;
