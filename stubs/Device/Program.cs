@@ -141,8 +141,16 @@ namespace DeviceStandIn
             var clock = Stopwatch.StartNew();
             while (clock.ElapsedMilliseconds < MaxWaitMs)
             {
-                if (Ui.IdleFor(QuietMs) && Http.InFlight == 0 && !Ui.Invoke(screen.Sync))
+                try
+                {
+                    if (Ui.IdleFor(QuietMs) && Http.InFlight == 0 && !Ui.Invoke(screen.Sync))
+                        return;
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Exception on the UI thread: " + e);
                     return;
+                }
                 Thread.Sleep(25);
             }
         }
