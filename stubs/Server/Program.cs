@@ -440,7 +440,7 @@ class Api(State st) {
         return Ok("getBoothStatsResponse", new JsonObject { ["revenue"] = revenue, ["itemViews"] = views });
     }
 
-    // ---- Bmail (contract.md)
+    // ---- Bmail
     static DateTime Latest(MailThread t) => t.Messages.Count == 0 ? DateTime.MinValue : t.Messages.Max(m => m.Date);
     bool HasUnread(MailThread t) => t.Messages.Any(m => !m.Read);
 
