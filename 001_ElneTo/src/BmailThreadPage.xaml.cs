@@ -12,6 +12,7 @@ namespace ElneTo
     {
         Thread thread;
         bool isInbox;
+        bool handlersAdded;
 
         public BmailThreadPage(Thread thread, bool isInbox)
         {
@@ -45,8 +46,8 @@ namespace ElneTo
             // built.
             threadContainer.IsVisible = false;
 
-            // Rows are appended to threadContainer and never cleared, so each call adds a full set
-            // of rows after any already shown.
+            // Rows shown before (a Refresh) are cleared, so each call shows one full set of rows.
+            threadContainer.Children.Clear();
             foreach(Messages.Message message in thread.AllMessages.AllMessages)
             {
                 BmailRow row = new BmailRow();
@@ -91,8 +92,11 @@ namespace ElneTo
             topButtons.IsVisible = true;
             replyLayout.IsVisible = true;
 
-            // Handlers are added each time this method runs, and OnAppearing runs it on every
-            // appearance, so a reply, send or delete tap can fire its handler more than once.
+            // Handlers are added only the first time this method runs (OnAppearing and Refresh run
+            // it again), so a reply, send or delete tap fires its handler once.
+            if (handlersAdded)
+                return;
+            handlersAdded = true;
             reply.SizeChanged += (sender, e) =>
             {
                 // Each size change of the reply button resets the bar to its collapsed state and

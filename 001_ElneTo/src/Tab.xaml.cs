@@ -27,6 +27,8 @@ namespace ElneTo
 
         public void SetSeconaryLabel(string label, Color color)
         {
+            // An empty label hides the counter, so a count that drops to zero clears it.
+            secondaryLabel.IsVisible = label != null && label.Length > 0;
             if (label == null || label.Length == 0)
                 return;
 
