@@ -148,11 +148,12 @@ namespace DeviceStandIn
     /// <summary>
     /// The web view: loads the URL of a HybridWebView (as its renderer: SourceURL, file:///android_asset/
     /// when IsLocal, the x-native-app header) or a WebView, following redirects one hop at a time and
-    /// telling the view of each URL started and of the last one loaded.
+    /// telling the view of each URL started and of the last one loaded. The renderer then runs the view's
+    /// JavascriptToRun; there is no JavaScript engine here, so the script is kept for the screen (Ran).
     /// </summary>
     static class Web
     {
-        class State { public string Wanted, Current; }
+        class State { public string Wanted, Current, Ran; }
 
         static readonly ConditionalWeakTable<WebView, State> states = new ConditionalWeakTable<WebView, State>();
         static HttpClient client = NewClient();
@@ -170,6 +171,9 @@ namespace DeviceStandIn
 
         public static string Shown(WebView view) => states.TryGetValue(view, out var state) ? state.Current ?? state.Wanted : Wanted(view);
 
+        /// <summary>The script run after the page loaded, or null.</summary>
+        public static string Ran(WebView view) => states.TryGetValue(view, out var state) ? state.Ran : null;
+
         /// <summary>Starts loading when the view's URL is not the one it loaded last; true if it did.</summary>
         public static bool Update(WebView view)
         {
@@ -178,7 +182,7 @@ namespace DeviceStandIn
             if (wanted == null || wanted == state.Wanted)
                 return false;
             state.Wanted = wanted;
-            state.Current = null;
+            state.Current = state.Ran = null;
             if (wanted != "(html)")
                 Load(view, state, wanted);
             return true;
@@ -188,6 +192,8 @@ namespace DeviceStandIn
         {
             var hybrid = view as HybridWebView;
             var wanted = state.Wanted;
+            // The renderer's WebViewClient takes the script when the load starts and runs it on OnPageFinished.
+            var script = hybrid?.JavascriptToRun;
             try
             {
                 for (int hop = 0; hop < 20 && state.Wanted == wanted; hop++)
@@ -221,7 +227,10 @@ namespace DeviceStandIn
                 if (state.Wanted != wanted)
                     return;
                 if (hybrid != null)
+                {
                     hybrid.PageLoaded(url);
+                    state.Ran = script;
+                }
                 else
                     ((IWebViewController)view).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, view.Source, url, WebNavigationResult.Success));
             }

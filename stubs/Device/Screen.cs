@@ -248,7 +248,11 @@ namespace DeviceStandIn
             else if (element is ActivityIndicator busy)
                 Text(depth, busy.IsRunning ? "[busy]" : null);
             else if (element is WebView web)
+            {
                 Out(depth, 0, "[web" + (string.IsNullOrEmpty(Web.Shown(web)) ? "" : " " + Web.Shown(web)) + "]");
+                foreach (var line in Script(Web.Ran(web)))
+                    Out(depth + 1, 0, "js: " + line);
+            }
             else if (element is Entry || element is Editor || element is SearchBar)
             {
                 var input = (InputView)element;
@@ -406,6 +410,21 @@ namespace DeviceStandIn
             source is FileImageSource file ? System.IO.Path.GetFileName(file.File) : source is UriImageSource uri ? uri.Uri?.ToString() : source is FontImageSource font ? Clean(font.Glyph) : source == null ? "none" : source.GetType().Name;
 
         /// <summary>One line of text: line breaks become spaces, icon-font glyphs (private use) become \uXXXX.</summary>
+        /// <summary>
+        /// The script a web view ran after loading, shortened: the pushes onto one array joined into one
+        /// push (in the order of the first), the other statements counted.
+        /// </summary>
+        static IEnumerable<string> Script(string script)
+        {
+            if (string.IsNullOrEmpty(script))
+                yield break;
+            var pushes = Regex.Matches(script, @"([\w.\[\]]+)\.push\(([^()]*)\);");
+            foreach (var push in pushes.GroupBy(m => m.Groups[1].Value))
+                yield return push.Key + ".push(" + string.Join(", ", push.Select(m => m.Groups[2].Value)) + ")";
+            var rest = Regex.Replace(script, @"([\w.\[\]]+)\.push\(([^()]*)\);", "").Split(';').Count(st => st.Trim() != "");
+            yield return (pushes.Count > 0 ? rest + " more statements" : rest + " statements") + " (" + script.Length + " chars in all)";
+        }
+
         static string Clean(string text)
         {
             if (string.IsNullOrEmpty(text))
