@@ -48,11 +48,10 @@ namespace ElneTo
             // do it in the .cs file instead of in the .xaml
             var tapGestureRecognizer = new TapGestureRecognizer();
 
-            // Opens whatever URL the label shows, so the XAML text must stay a valid absolute URI
-            // or the Uri constructor throws on tap.
+            // Opens whatever URL the label shows in the platform's browser (INavUtil).
             tapGestureRecognizer.Tapped += (sender, e) =>
             {
-                Device.OpenUri(new Uri(linkToSupport.Text));
+                DependencyService.Get<INavUtil>().Browse(linkToSupport.Text);
             };
 
             linkToSupport.GestureRecognizers.Add(tapGestureRecognizer);
