@@ -102,8 +102,8 @@ namespace ElneTo
                     {
                         Transactions txModel = await Transactions.GetInstanceAsync();
                         // AcceptOfferAsync takes the offer's position in the shared Offers list,
-                        // not the offer itself.
-                        await txModel.AcceptOfferAsync(txModel.Offers.Items.IndexOf((Offer)transaction));
+                        // not the offer itself; the list may have been reloaded, so it is found by ID.
+                        await txModel.AcceptOfferAsync(txModel.Offers.Items.FindIndex(o => o.ID == transaction.ID));
                     }
                     catch
                     {

@@ -148,8 +148,9 @@ namespace ElneTo {
 						try {
 							ShowSpinner();
 							// AcceptOfferAsync takes a position, so the offer's index in the
-							// current page of Offers.Items is looked up when the item is tapped.
-							await orders.AcceptOfferAsync(orders.Offers.Items.IndexOf(offer));
+							// current page of Offers.Items is looked up by ID when the item is tapped
+							// (a pull on the sales list reloads Offers.Items without redrawing this row).
+							await orders.AcceptOfferAsync(orders.Offers.Items.FindIndex(o => o.ID == offer.ID));
 						}catch(Exception ex){
 							DisplayException("Unable to accept this offer", ex);
 						}
