@@ -1,0 +1,53 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ElneTo.Tests
+{
+    static class OrdersPhone
+    {
+        /// <summary>The number of the first numbered element after the first line containing the text.</summary>
+        public static int NumberAfter(this Phone phone, string text)
+        {
+            var lines = phone.Screen.Split('\n').SkipWhile(l => !l.Contains(text)).Skip(1);
+            var line = lines.FirstOrDefault(l => Regex.IsMatch(l, @"^\s*\d+ "));
+            Assert.True(line != null, $"nothing numbered after '{text}':\n{phone.Screen}");
+            return int.Parse(line.Trim().Split(' ')[0]);
+        }
+    }
+
+    public class OrdersTests
+    {
+        [Fact]
+        public void AcceptingAnOfferMakesItASaleAndMarkingShippedStoresTheTracking()
+        {
+            using var phone = new Phone();
+            phone.SignIn();
+            phone.Do("menu");
+            phone.Tap("[Orders]");
+            phone.Do("pull " + phone.Number("(list)"));
+            phone.Tap("[Offers]");
+            var offers = phone.Do("tap " + phone.NumberAfter("Wind-up tin robot"));
+            Assert.DoesNotContain("Wind-up tin robot", offers);
+            Assert.Equal("Invoiced", phone.Server.State.Orders.Single(o => o.Id == "90101").Status);
+
+            phone.Tap("[Sales]");
+            var sales = phone.Do("pull " + phone.Number("(list)"));
+            Assert.Contains("Wind-up tin robot, red · ", sales);
+            Assert.Contains("dan_finds · $35.00 (awaiting payment)", sales);
+
+            phone.Tap("Copper jelly mold");
+            phone.Tap("[MARK SHIPPED]");
+            Assert.Contains("(UpdateTrackingInfo)", phone.Screen);
+            phone.Do($"pick {phone.Number("{Choose a carrier}")} USPS");
+            phone.Do($"type {phone.NumberAfter("Tracking number")} 9400100000000000000001");
+            phone.Do($"type {phone.NumberAfter("Notes")} Left at the door");
+            var summary = phone.Tap("[MARK SHIPPED]");
+            Assert.Contains("[UPDATE TRACKING INFO]", summary);
+            phone.Do("back");
+            Assert.Contains(phone.Tap("Copper jelly mold").Split('\n'), l => l.Trim() == "Shipped");
+            var order = phone.Server.State.Orders.Single(o => o.Id == "90002");
+            Assert.Equal(("Shipped", "USPS", "9400100000000000000001", "Left at the door"), (order.Status, order.Carrier, order.Tracking, order.Notes));
+        }
+    }
+}
