@@ -243,9 +243,11 @@ namespace DeviceStandIn
         /// <summary>Open dialogs; the last one is on top.</summary>
         public static readonly List<Dialogs> Open = new List<Dialogs>();
 
+        /// <summary>The subscriber: MessagingCenter holds it weakly, so it is kept here.</summary>
+        static readonly object owner = new object();
+
         public static void Listen()
         {
-            var owner = new object();
             MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, a) =>
             {
                 var buttons = new[] { a.Accept, a.Cancel }.Where(b => b != null).ToList();
