@@ -202,7 +202,7 @@ class Api(State st) {
         if (!string.Equals(booth, st.Seller.BoothName, StringComparison.OrdinalIgnoreCase))
             return Err($"CannotFindBooth: no booth named {booth}");
         if (!st.Seller.BoothActive)
-            return Err("BoothNotOnline: your booth must first be activated before its items can be shown");
+            return Err($"BoothNotOnline: your booth must first be activated before its items can be shown, at {b}/booth/{st.Seller.BoothName}");
         var wanted = (r["listingStatus"] as JsonArray)?.Select(s => StatusFilters.GetValueOrDefault(Str(s) ?? "")).ToHashSet();
         var words = (Str(r["keywords"]) ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
         var found = st.Items
