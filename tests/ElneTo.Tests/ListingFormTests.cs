@@ -9,19 +9,6 @@ using Xunit;
 
 namespace ElneTo.Tests
 {
-    static class FormScreen
-    {
-        /// <summary>The number of the first element on the screen below the line holding the text.</summary>
-        public static int After(this Phone phone, string text)
-        {
-            var lines = phone.Screen.Split('\n');
-            int at = Array.FindIndex(lines, l => l.Contains(text));
-            var line = lines.Skip(at + 1).FirstOrDefault(l => Regex.IsMatch(l, @"^\s*\d+ "));
-            Assert.True(at >= 0 && line != null, $"nothing to act on below '{text}':\n{phone.Screen}");
-            return int.Parse(line.Trim().Split(' ')[0]);
-        }
-    }
-
     public class ListingFormTests
     {
         [Fact]
@@ -48,7 +35,7 @@ namespace ElneTo.Tests
             phone.Tap("| Home & Garden");
             phone.Tap("| Lighting");
             Assert.Contains("[Table Lamps", phone.Tap("| Table Lamps"));
-            phone.Do($"type {phone.After("Quantity")} 2");
+            phone.Do($"type {phone.NumberAfter("Quantity")} 2");
             Assert.Contains("(ItemFormThirdPage)", phone.Tap("[BasicButton]"));
 
             // Page 3: a trait of the category, chosen from its values.
@@ -57,13 +44,13 @@ namespace ElneTo.Tests
             Assert.Contains("(ItemFormFourthPage)", phone.Tap("[BasicButton]"));
 
             // Page 4: the price and one flat rate service.
-            phone.Do($"type {phone.After("Listing Price")} 45.50");
+            phone.Do($"type {phone.NumberAfter("Listing Price")} 45.50");
             phone.Tap("[None selected");
             phone.Tap("| Flat rate");
             phone.Tap("Offer flat rate shipping");
-            phone.Do($"tap {phone.After("Offer flat rate shipping")}");
+            phone.Do($"tap {phone.NumberAfter("Offer flat rate shipping")}");
             phone.Tap("[USPS Priority Mail (1 to 3");
-            phone.Do($"type {phone.After("Cost to buyer")} 6.50");
+            phone.Do($"type {phone.NumberAfter("Cost to buyer")} 6.50");
             Assert.Contains("[Flat rate: USPS Priority Mail, $6.50", phone.Tap("[DONE]"));
             var booth = phone.Tap("[LIST ITEM]");
 

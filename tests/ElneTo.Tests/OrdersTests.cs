@@ -4,18 +4,6 @@ using Xunit;
 
 namespace ElneTo.Tests
 {
-    static class OrdersPhone
-    {
-        /// <summary>The number of the first numbered element after the first line containing the text.</summary>
-        public static int NumberAfter(this Phone phone, string text)
-        {
-            var lines = phone.Screen.Split('\n').SkipWhile(l => !l.Contains(text)).Skip(1);
-            var line = lines.FirstOrDefault(l => Regex.IsMatch(l, @"^\s*\d+ "));
-            Assert.True(line != null, $"nothing numbered after '{text}':\n{phone.Screen}");
-            return int.Parse(line.Trim().Split(' ')[0]);
-        }
-    }
-
     public class OrdersTests
     {
         [Fact]

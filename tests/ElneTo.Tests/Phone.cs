@@ -71,6 +71,14 @@ namespace ElneTo.Tests
             return int.Parse(line.Trim().Split(' ')[0]);
         }
 
+        /// <summary>The number of the first element on the screen below the first line holding the text.</summary>
+        public int NumberAfter(string text)
+        {
+            var line = Screen.Split('\n').SkipWhile(l => !l.Contains(text)).Skip(1).FirstOrDefault(l => Regex.IsMatch(l, @"^\s*\d+ "));
+            Assert.True(line != null, $"nothing to act on below '{text}':\n{Screen}");
+            return int.Parse(line.Trim().Split(' ')[0]);
+        }
+
         public string Tap(string text) => Do("tap " + Number(text));
 
         public string Type(string text, string value) => Do($"type {Number(text)} {value}");
