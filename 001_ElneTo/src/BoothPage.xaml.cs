@@ -199,6 +199,8 @@ namespace ElneTo
 				    boothItems.Keywords = searchText;
 				    await ReloadBoothItemsAsync();
 				}
+				else
+				    HideSpinner();
 
 			};
 

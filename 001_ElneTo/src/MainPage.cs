@@ -82,8 +82,8 @@ namespace ElneTo
         }
 
         /// <summary>
-        /// Opens the page a notification is about on top of the current page; notifications of
-        /// other kinds open nothing.
+        /// Opens the page a notification is about on top of the current page; a notification of
+        /// another kind shows the dashboard.
         /// </summary>
         public static void ShowPageFromNotification(CommonAcrossPlatforms.NotificationId notificationId)
         {
@@ -96,7 +96,11 @@ namespace ElneTo
             {
                 page = new TabbedOrdersPage();
             }
-            if (page == null) return;
+            if (page == null)
+            {
+                ShowDashboard();
+                return;
+            }
 
             DashboardPage.PageFromNotifications = page;
             BaseContentPage.NavigateTo(((MainPage)Application.Current.MainPage).Detail.Navigation, page).Forget();

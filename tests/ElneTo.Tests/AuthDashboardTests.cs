@@ -94,5 +94,14 @@ namespace ElneTo.Tests
             Assert.Contains("(TabbedBmailPage)", again.Screen);
             Assert.Contains("(DashboardPage)", again.Do("back"));
         }
+
+        [Fact]
+        public void AFeedbackNotificationHasNoPageSoSigningInShowsTheDashboardsRows()
+        {
+            using var phone = new Phone(notification: "Feedback");
+            var screen = phone.SignIn();
+            Assert.Contains("booth items]", screen);
+            Assert.DoesNotContain("[busy]", screen);
+        }
     }
 }

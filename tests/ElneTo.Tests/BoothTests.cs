@@ -48,6 +48,9 @@ namespace ElneTo.Tests
 
             phone.Type("<>:", "lamp");
             Assert.Equal(new[] { "Brass banker's desk lamp with green glass shade", "Ceramic owl table lamp" }, phone.Rows().OrderBy(t => t));
+            // The same search again shows the same list, not a spinner.
+            phone.Type("<>:", "lamp");
+            Assert.Equal(new[] { "Brass banker's desk lamp with green glass shade", "Ceramic owl table lamp" }, phone.Rows().OrderBy(t => t));
 
             phone.ActOn("Ceramic owl table lamp", "Delete");
             Assert.Equal(new[] { "Brass banker's desk lamp with green glass shade" }, phone.Rows());

@@ -28,7 +28,7 @@ namespace ElneTo.Tests
             phone.Tap("[gallery_1]");
             Assert.Contains("MAIN", phone.Do("files " + png));
             Assert.Contains("Item Photos (1/15)", phone.Screen);
-            Assert.Contains("(ItemFormSecondPage)", phone.Tap("[BasicButton]"));
+            Assert.Contains("(ItemFormSecondPage)", phone.Tap("[NEXT]"));
 
             // Page 2: the category down to a leaf of the server's tree, and a quantity.
             Assert.Contains("(ChooseCategoryPage)", phone.Tap("[\\uF054]"));
@@ -36,12 +36,12 @@ namespace ElneTo.Tests
             phone.Tap("| Lighting");
             Assert.Contains("[Table Lamps", phone.Tap("| Table Lamps"));
             phone.Do($"type {phone.NumberAfter("Quantity")} 2");
-            Assert.Contains("(ItemFormThirdPage)", phone.Tap("[BasicButton]"));
+            Assert.Contains("(ItemFormThirdPage)", phone.Tap("[NEXT]"));
 
             // Page 3: a trait of the category, chosen from its values.
             phone.Tap("[Material None selected]");
             Assert.Contains("[Material Wood", phone.Tap("| Wood"));
-            Assert.Contains("(ItemFormFourthPage)", phone.Tap("[BasicButton]"));
+            Assert.Contains("(ItemFormFourthPage)", phone.Tap("[NEXT]"));
 
             // Page 4: the price and one flat rate service.
             phone.Do($"type {phone.NumberAfter("Listing Price")} 45.50");
