@@ -2,7 +2,9 @@ using Android.App;
 using Android.Content;
 using Android.Gms.Gcm;
 using Android.Gms.Iid;
+using Android.OS;
 using Android.Util;
+using AndroidX.Core.App;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Permissions;
@@ -26,6 +28,34 @@ namespace ElneTo.Android
 		{
 			var intent = new Intent(this, typeof(GcmRegistrationIntentService));
 			StartService(intent);
+		}
+	}
+
+	// GcmReceiver hands each push message to this service.
+	[Service(Exported = false)]
+	[IntentFilter(new[] { "com.google.android.c2dm.intent.RECEIVE" })]
+	public class GcmNotificationListenerService : GcmListenerService
+	{
+		public override void OnMessageReceived(string from, Bundle data)
+		{
+			// A tap starts MainActivity with the message's type, which tells the app the page to open.
+			var intent = new Intent(this, typeof(MainActivity));
+			intent.AddFlags(ActivityFlags.ClearTop);
+			intent.PutExtra("notificationTypeValue", data.GetString("notificationTypeValue"));
+			var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent);
+
+			var manager = (NotificationManager)GetSystemService(NotificationService);
+			// From Android 8 a notification shows only in a channel.
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+				manager.CreateNotificationChannel(new NotificationChannel("ElneTo", "ElneTo", NotificationImportance.Default));
+			var notification = new NotificationCompat.Builder(this, "ElneTo")
+				.SetSmallIcon(Resource.Drawable.nav_bar_icon)
+				.SetContentTitle("ElneTo")
+				.SetContentText(data.GetString("message"))
+				.SetAutoCancel(true)
+				.SetContentIntent(pendingIntent)
+				.Build();
+			manager.Notify(0, notification);
 		}
 	}
 

@@ -48,6 +48,10 @@ namespace ElneTo.Android
             App.IsAndroid = true;
             App.AppVersion = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
             GoogleCloudMessagingUtil.Register(this, GetAppVersion(this), false);
+            // A tapped push notification (GcmNotificationListenerService) starts this activity with
+            // the message's type; without one, or with a type the app doesn't know, it stays
+            // Unrecognized.
+            Enum.TryParse(Intent.GetStringExtra("notificationTypeValue"), out App.ForNotificationWhereToNavigateTo);
 
             // Runtime permission requests exist only from API 23; older versions grant them at
             // install.
