@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net;
 using Json=Newtonsoft.Json;
 
@@ -27,9 +28,9 @@ namespace ElneTo {
 
         public static async System.Threading.Tasks.Task RequestAndSetTraitsAsync(Item i, Action<string> onError) {
             // Uses the last category in the path, the one chosen most recently. If Specifics or
-            // Categories is null, this gives null and the method returns without adding any
-            // traits.
-            Category category = i.Specifics?.Categories?[i.Specifics.Categories.Count - 1];
+            // Categories is null or empty, this gives null and the method returns without adding
+            // any traits.
+            Category category = i.Specifics?.Categories?.LastOrDefault();
             if (category == null) {
                 return;
             }
@@ -46,7 +47,7 @@ namespace ElneTo {
 
             // Each trait is put into i.Specifics as it is read. The list builds up across the loop
             // instead of being replaced in one step.
-            foreach (var traitObj in resp["getCategoryTraitsResponse"]?["traitArray"]) {
+            foreach (var traitObj in resp["getCategoryTraitsResponse"]?["traitArray"] ?? new Json.Linq.JArray()) {
                 string name = traitObj["label"]?.ToString();
                 string htmlControl = traitObj["htmlInputType"]?.ToString();
 

@@ -139,6 +139,10 @@ namespace ElneTo
                 }
             }
                         
+            // The fallback is returned as it is; east of UTC the round trip below would move it on.
+            if (returnDateTime == DateTime.MinValue)
+                return returnDateTime;
+
             // Converting to UTC and then to local time yields a value whose Kind is Local.
             returnDateTime = returnDateTime.ToUniversalTime();
             return returnDateTime.ToLocalTime();

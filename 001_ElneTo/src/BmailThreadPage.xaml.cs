@@ -143,22 +143,21 @@ namespace ElneTo
             delete.OnClicked += async delegate
             {
                 if (!await CheckInternetConnection()) return;
-                // The spinner shows before the confirm dialog and is hidden again only when the
-                // seller answers No.
+                // The spinner shows before the confirm dialog and is hidden again when the seller
+                // answers No or the delete fails.
                 spinnerContainer.IsVisible = true;
 
                 if (await DisplayAlert("Delete Thread", "Are you certain you want to delete this entire thread?", "Yes", "No"))
                 {
-                    // The thread list is fetched outside the try, so a failure here is not caught
-                    // by the handler below.
-                    Threads threads = await Threads.GetInstanceAsync();
                     try
                     {
+                        Threads threads = await Threads.GetInstanceAsync();
                         await threads.DeleteAsync(thread);
                         await BaseContentPage.GoBackOnePage(this);
                     }
                     catch (Exception e)
                     {
+                        spinnerContainer.IsVisible = false;
                         Common.ReportError(e);
                         DisplayException("Unable to delete this thread", e);
                     }
@@ -182,6 +181,7 @@ namespace ElneTo
                     }
                     catch (Exception e)
                     {
+                        this.spinnerContainer.IsVisible = false;
                         DisplayException("Unable to save this thread", e);
                         Common.ReportError(e);
                     }

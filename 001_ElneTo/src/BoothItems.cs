@@ -35,6 +35,8 @@ namespace ElneTo
             {
                 var userInfo = await UserInfo.GetCurrentUserAsync();
                 await RequestBoothItemsAsync(userInfo);
+                // A booth that loads is online again.
+                IsBoothOffline = false;
             }
             catch (Exception e)
             {

@@ -17,6 +17,7 @@ namespace ElneTo
     public partial class BoothPage : BaseContentPage
 	{
 		BoothItems boothItems;
+		bool isSearchSetUp;
 
         public BoothPage ()
         {
@@ -181,12 +182,12 @@ namespace ElneTo
 		}
         void SetupSearchFunctionality()
         {
-			if (boothItems == null || boothItems.IsBoothOffline) 
+			if (boothItems == null || boothItems.IsBoothOffline || isSearchSetUp) 
 				return;
 
-			// SearchButtonPressed and TextChanged are added on each call, and this method runs
-			// after every load and after a failed delete, so later taps can trigger the search
-			// more than once.
+			// SearchButtonPressed and TextChanged are added once, though this method runs after
+			// every load and after a failed delete, so a search runs once.
+			isSearchSetUp = true;
 			search.SearchButtonPressed += async (sender, e) =>
 			{
                 ShowSpinner(Common.PickerSpinnerBackground);
@@ -336,10 +337,18 @@ namespace ElneTo
 				{
                     ShowSpinner(Common.PickerSpinnerBackground, true);
 
-					// The status is set before the upload, so if the upload fails the local item
-					// still holds the new status.
+					// The status is set before the upload, and set back if the upload fails.
+					var statusBefore = item.ItemStatus;
 					item.ItemStatus = Item.Status.Reserved;
-					await LandeTor.ListItemAsync(item, false);
+					try
+					{
+						await LandeTor.ListItemAsync(item, false);
+					}
+					catch
+					{
+						item.ItemStatus = statusBefore;
+						throw;
+					}
 
 					bool isBoothOnVacation = await LandeTor.IsBoothOnVacationAsync(
 						(await UserInfo.GetCurrentUserAsync()).UserName);
@@ -391,8 +400,18 @@ namespace ElneTo
 						return;
 					}
 
+					// As with reserving, the status is set back if the upload fails.
+					var statusBefore = item.ItemStatus;
 					item.ItemStatus = Item.Status.ForSale;
-					await LandeTor.ListItemAsync(item, false);
+					try
+					{
+						await LandeTor.ListItemAsync(item, false);
+					}
+					catch
+					{
+						item.ItemStatus = statusBefore;
+						throw;
+					}
 
 					var tappedItem = (ClearableMenuItem)sender;
 

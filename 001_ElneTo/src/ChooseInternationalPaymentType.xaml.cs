@@ -32,8 +32,10 @@ namespace ElneTo {
             var selected = e.SelectedItem as string;
 
             // Matching is by the row's string, so the text in PaymentTypes decides the action;
-            // index 1 means flat rate (true), index 2 means details in description (false).
+            // index 0 drops any destinations set before, index 1 means flat rate (true), index 2
+            // means details in description (false).
             if (selected == PaymentTypes[0]) {
+                item.InternationalShipping.ClearDestinations();
                 Navigation.PopAsync();
             } else if (selected == PaymentTypes[1]) {
                 Navigation.PushAsync(new ConfigureInternationalShippingPage(item, true));

@@ -168,7 +168,8 @@ namespace ElneTo
             {
                 // The index counts only the services that are saved, so skipped widgets leave no
                 // gaps. For example, with widgets [no method, cost 0] and [method, cost 5], the
-                // second one is stored at index 0.
+                // second one is stored at index 0, and services stored before past the last index
+                // are removed.
                 int index = 0;
                 foreach (ShippingServiceWidget w in flatRateWidgets)
                 {
@@ -188,6 +189,7 @@ namespace ElneTo
                         index++;
                     }
                 }
+                item.DomesticShipping.PaidServices?.RemoveRange(index, item.DomesticShipping.PaidServices.Count - index);
             }
         }
 

@@ -40,8 +40,8 @@ namespace ElneTo {
         /// <summary>
         /// Chooses the input mode on every appearance. Explicit control types win; with no control
         /// type, a non-empty option list gives a single-pick list, more than one applied value
-        /// gives checkboxes, and otherwise a text entry. Appearing again after a pop re-runs
-        /// ShowCheckboxes and adds duplicate checkboxes.
+        /// gives checkboxes, and otherwise a text entry. Appearing again re-runs ShowCheckboxes,
+        /// which replaces the checkboxes shown before.
         /// </summary>
         protected override void OnAppearing() {
             base.OnAppearing();
@@ -56,8 +56,8 @@ namespace ElneTo {
             } else if (htmlControl == null) {
                 if (availableOptions != null && availableOptions.Count > 0) {
                     ShowOptions(availableOptions);
-                } else if (appliedValues != null && appliedValues.Length > 1 && availableOptions != null) {
-                    ShowCheckboxes(availableOptions, appliedValues);
+                } else if (appliedValues != null && appliedValues.Length > 1) {
+                    ShowCheckboxes(availableOptions ?? new ObservableCollection<string>(), appliedValues);
                 } else if (appliedValues != null && appliedValues.Length == 1) {
                     ShowEntry(appliedValues[0]);
                 } else {
@@ -84,6 +84,7 @@ namespace ElneTo {
         private void ShowCheckboxes(ObservableCollection<string> options, string[] appliedValues) {
             optionsList.IsVisible = false;
             checkboxesContainer.IsVisible = true;
+            checkboxesContainer.Children.Clear();
             foreach (string option in options) {
                 TraitValueCheckbox checkbox = new TraitValueCheckbox(option);
                 checkboxesContainer.Children.Add(checkbox);

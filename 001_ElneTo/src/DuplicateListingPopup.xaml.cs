@@ -24,7 +24,7 @@ namespace ElneTo
             cancel.SetText("Cancel", Common.BoothColor);
 
             duplicate.SetLayoutOptions(LayoutOptions.Center, LayoutOptions.Center);
-            duplicate.SetLayoutOptions(LayoutOptions.Center, LayoutOptions.Center);
+            cancel.SetLayoutOptions(LayoutOptions.Center, LayoutOptions.Center);
 
             // The spinner stays on after success because the popup closes; only the failure path
             // turns it off again.

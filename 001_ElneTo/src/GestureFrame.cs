@@ -83,7 +83,6 @@ namespace ElneTo
 
         public void PartialRestoreContentBackgroundColor(double amount)
         {
-            SelectedContentBackgroundColor = Color.Blue;
             var colourBetween = Util.ColorBetween(SelectedContentBackgroundColor, UnselectedContentBackgroundColor, amount);
             this.Content.BackgroundColor = colourBetween;
         }

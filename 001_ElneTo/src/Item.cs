@@ -319,8 +319,8 @@ namespace ElneTo
 		}
 
 		/// <summary>
-		/// An index at or past the end appends to the list, so the photo's position is
-		/// Photos.Count, not index. The main photo is reported changed when slot 0 or the first
+		/// An index at or past the end appends to the list, and the photo's position there is
+		/// returned. The main photo is reported changed when slot 0 or the first
 		/// non-null slot is replaced, or when no photos exist yet.
 		/// </summary>
 		public int SetPhoto(string path, int index, bool isNewPhoto = false)
@@ -336,6 +336,7 @@ namespace ElneTo
 			}
 			else
 			{
+				index = Photos.Count;
 				Photos.Add(new Photo(path, false));
 				mainPhotoChanged = true;
 			}

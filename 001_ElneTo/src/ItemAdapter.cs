@@ -61,7 +61,10 @@ namespace ElneTo
                 if (item.ItemStatus == Item.Status.Canceled
                     || item.ItemStatus == Item.Status.Sold
                     || item.ItemStatus == Item.Status.Unknown)
+                {
+                    items.Add(item);
                     continue;
+                }
 
                 // Get the thumbnail url
                 string thumbnailUrl = BaseModel.ExtractString(rawItem["galleryURL"]);
@@ -88,9 +91,8 @@ namespace ElneTo
                 // Add item to the pagecontainer list of items
                 items.Add(item);
 
-                // Photos are set after the item is added; a missing pictureURL throws here, and
-                // the item is already in the page.
-                for (int j = 0; j < rawItem["pictureURL"].Count(); j++)
+                // Photos are set after the item is added; a missing pictureURL gives no photos.
+                for (int j = 0; j < (rawItem["pictureURL"]?.Count() ?? 0); j++)
                 {
                     string pic = BaseModel.ExtractString(rawItem["pictureURL"][j]);
                     item.SetPhoto(pic, j, false);
@@ -188,7 +190,7 @@ namespace ElneTo
                     }
 
                     if (shipping.PaymentType == null)
-                        shipping.SetPaymentType(shipToLocation["shippingType"].ToString() == "Flat" ? 
+                        shipping.SetPaymentType(shipToLocation["shippingType"]?.ToString() == "Flat" ? 
                             ShippingPaymentType.FlatRate : ShippingPaymentType.SeeDescription);
                 }
             }
@@ -215,7 +217,7 @@ namespace ElneTo
             bool flatService = false;
             foreach (JToken service in services) 
             {
-                double.TryParse(service["shippingServiceCost"].ToString(), out double cost);
+                double.TryParse(service["shippingServiceCost"]?.ToString(), out double cost);
                 // Only the first zero-cost service becomes the free one; further zero-cost
                 // services are added as paid services with cost 0.
                 if (cost <= 0 && !flatService)

@@ -148,25 +148,28 @@ namespace ElneTo {
 		/// </summary>
 		private async Task DisplayPhotosAsync(List<Photo> photos) { // only display photos that are not already displayed in choosePhotoButtons
 			loadingPhotos = true;
-			int photoIndex = 0;
-			foreach (View v in allPhotoButtons.Children) {
-				ChoosePhotoButton choosePhotoButton = v as ChoosePhotoButton;
-				if (choosePhotoButton != null && choosePhotoButton.DisplayPhoto == null) { // button is empty
-					if(photoIndex < photos.Count) {
-						// The index check passes true only for the grid's first child, so the
-						// first-slot button is treated differently from the rest.
-						await choosePhotoButton.AddPhotoAsync(photos[photoIndex], allPhotoButtons.Children.IndexOf(v) == 0, true, true);
+			try {
+				int photoIndex = 0;
+				foreach (View v in allPhotoButtons.Children) {
+					ChoosePhotoButton choosePhotoButton = v as ChoosePhotoButton;
+					if (choosePhotoButton != null && choosePhotoButton.DisplayPhoto == null) { // button is empty
+						if(photoIndex < photos.Count) {
+							// The index check passes true only for the grid's first child, so the
+							// first-slot button is treated differently from the rest.
+							await choosePhotoButton.AddPhotoAsync(photos[photoIndex], allPhotoButtons.Children.IndexOf(v) == 0, true, true);
+						}
+						photoIndex++;
 					}
-					photoIndex++;
 				}
+				if(photoIndex < photos.Count) {
+					await DisplayAlert("Alert", "You have chosen more photos than you have space for", "Ok");
+				}
+				UpdatePhotoCount();
+			} finally {
+				// Reset even if AddPhotoAsync throws, so the page takes photo actions and
+				// navigation again.
+				loadingPhotos = false;
 			}
-			if(photoIndex < photos.Count) {
-				await DisplayAlert("Alert", "You have chosen more photos than you have space for", "Ok");
-			}
-			UpdatePhotoCount();
-			// Not reset if AddPhotoAsync throws, in which case the page keeps rejecting photo
-			// actions and navigation.
-			loadingPhotos = false;
 		}
 
 		private void UpdatePhotoCount() { // should be called after every update to photos array

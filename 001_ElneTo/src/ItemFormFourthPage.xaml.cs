@@ -48,9 +48,11 @@ namespace ElneTo
                     }
                 }
 
-                // The form is hidden while the request runs. It is shown again only on failure,
-                // since success leaves the page.
+                // The form and the nav bar are hidden while the request runs, so the button can't
+                // send the item twice. They are shown again only on failure, since success leaves
+                // the page.
                 layoutSansNavBar.IsVisible = false;
+                navBar.IsVisible = false;
                 spinner.IsVisible = true;
                 spinner.IsRunning = true;
 
@@ -78,6 +80,7 @@ namespace ElneTo
                             : $"The request to list your item failed: {e.Message}";
                     await DisplayAlert(e.Message.Contains("ItemAlreadyExists") ? "Duplicate Title Error" : "Error", message, "Ok");
                     layoutSansNavBar.IsVisible = true;
+                    navBar.IsVisible = true;
                     spinner.IsVisible = false;
                     spinner.IsRunning = false;
 

@@ -50,7 +50,9 @@ namespace ElneTo
             }, Common.BoothColor);
 
 			descriptionEditor.TextChanged += delegate (object sender, TextChangedEventArgs e) {
-				item.Description = descriptionEditor.Text;
+				// The placeholder shown in an empty editor is not a description.
+				if (descriptionEditor.Text != DescriptionPlaceholder)
+					item.Description = descriptionEditor.Text;
 			};
 
             sku.SetOnTextChanged((TextChangedEventArgs args) => {

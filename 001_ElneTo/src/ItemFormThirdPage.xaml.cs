@@ -57,6 +57,9 @@ namespace ElneTo
                 await AvailableTrait.RequestAndSetTraitsAsync(item, GoBackTo4thRequestingCategories);
             }
 
+            // A load that ended after the page was left and shown again may have added rows
+            // already, so they are cleared before this one adds them.
+            traitsContainer.Children.Clear();
             foreach (var trait in item.Specifics.AvailableTraits)
             {
                 var  traitRow = new TraitRow(trait.Name);

@@ -104,12 +104,12 @@ namespace ElneTo {
                 return null;
             }
             string appliedValue = "";
+            int position = 0;
             foreach(var val in appliedTrait.Value) {
                 appliedValue += val;
-                // The last element is found by its first position in the array. If a value appears
-                // twice, a comma may come after the true last element. For example, ["a","b","a"]
-                // gives "a, b, a, ".
-                if(Array.IndexOf(appliedTrait.Value, val) == appliedTrait.Value.Length - 1) {
+                // The last element is found by its position in the loop, so a repeated value is
+                // separated like any other. For example, ["a","b","a"] gives "a, b, a".
+                if(++position == appliedTrait.Value.Length) {
                     //if last in array
                     break;
                 }
@@ -155,6 +155,7 @@ namespace ElneTo {
         /// Deletes all categories that have been added to this ItemSpecifics.
         /// </summary>
         public void RemoveAllCategories() {
+            AvailableTraits = null;
             if(Categories != null) {
                 Categories.Clear();
             }
@@ -219,10 +220,10 @@ namespace ElneTo {
         public void RemoveCategoriesStartingAt(Category category) {
             // Traits are cleared before the null check, so even a call with null drops them.
             AvailableTraits = null;
-            if(category == null) {
+            // A category that isn't in the path, or no path yet, leaves the path as it is.
+            if(category == null || Categories == null || !Categories.Contains(category)) {
                 return;
             }
-            // If the category isn't in the path, IndexOf gives -1 and every category is removed.
             // The filter uses each category's first position, so repeated categories are judged by
             // where they first appear.
             int index = Categories.IndexOf(category);

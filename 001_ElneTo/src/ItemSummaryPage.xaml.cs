@@ -52,6 +52,11 @@ namespace ElneTo
                 this.skuDivider.IsVisible = true;
                 this.sku.Text = item.Sku;
             }
+            else
+            {
+                this.skuContainer.IsVisible = false;
+                this.skuDivider.IsVisible = false;
+            }
             if(string.IsNullOrEmpty(item.Title))
             {
                 this.title.Text = "This item has no title";
@@ -73,7 +78,6 @@ namespace ElneTo
             {
                 this.quantity.Text = string.Format("Qty: {0}", item.Quantity);
                 this.quantityAsterisk.IsVisible = false;
-                this.requiredExplanation.IsVisible = false;
             }
             else
             {
@@ -102,7 +106,6 @@ namespace ElneTo
                 this.cost.Text = string.Format(new CultureInfo("en-US"), "{0:C2}", price);
                 this.cost.TextColor = Color.Black;
                 this.costAsterisk.IsVisible = false;
-                this.requiredExplanation.IsVisible = false;
             }
 
             Photo photo = item.GetRepresentativePhoto();
@@ -176,6 +179,10 @@ namespace ElneTo
                         }
                     });
                 }
+            }
+            else
+            {
+                this.traitsContainer.IsVisible = false;
             }
 
             this.AddShippingInfo();
@@ -294,6 +301,7 @@ namespace ElneTo
                 }
                 catch (Exception e)
                 {
+                    this.indicatorForActions.IsVisible = false;
                     Common.ReportError(e);
                     DisplayException("Unable to delete this listing", e);
                 }
@@ -311,12 +319,13 @@ namespace ElneTo
 
                 this.reservePublishButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
                 {
+                    Item.Status statusBefore = item.ItemStatus;
                     try
                     {
                         this.indicatorForActions.IsVisible = true;
 
                         // The status is set before the call so that the listing request carries
-                        // the new Reserved status.
+                        // the new Reserved status; a failed call sets it back.
                         item.ItemStatus = Item.Status.Reserved;
                         await LandeTor.ListItemAsync(item);
 
@@ -325,6 +334,8 @@ namespace ElneTo
                     }
                     catch (Exception e)
                     {
+                        item.ItemStatus = statusBefore;
+                        this.indicatorForActions.IsVisible = false;
                         Common.ReportError(e);
                         DisplayException("Unable to publish this item", e);
                     }
@@ -336,6 +347,7 @@ namespace ElneTo
 
                 this.reservePublishButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
                 {
+                    Item.Status statusBefore = item.ItemStatus;
                     try
                     {
                         this.indicatorForActions.IsVisible = true;
@@ -351,7 +363,7 @@ namespace ElneTo
                         }
 
                         // As with reserving, the status is set before the listing call so the
-                        // request carries ForSale.
+                        // request carries ForSale, and set back if the call fails.
                         item.ItemStatus = Item.Status.ForSale;
                         await LandeTor.ListItemAsync(item);
 
@@ -360,6 +372,8 @@ namespace ElneTo
                     }
                     catch (Exception e)
                     {
+                        item.ItemStatus = statusBefore;
+                        this.indicatorForActions.IsVisible = false;
                         Common.ReportError(e);
                         DisplayException("Unable to publish this item", e);
                     }

@@ -567,9 +567,9 @@ namespace ElneTo {
         }
 
         static string ReplaceAuthTokenWithUserName(object content) {
-            // Drops the credentials block and up to 15 characters after the token key, so the
-            // token does not appear in error reports.
-            return Regex.Replace(JsonConvert.SerializeObject(content), "\"requesterCredentials.+elnorixAuthToken.{15}", "REMOVED AUTH TOKEN");
+            // Drops the credentials block up to the end of the token's value, so no part of the
+            // token appears in error reports.
+            return Regex.Replace(JsonConvert.SerializeObject(content), "\"requesterCredentials.+elnorixAuthToken\":\"[^\"]*", "REMOVED AUTH TOKEN");
         }
 
         static async Task<JObject> SendRequestWithRetryAsync(System.Threading.CancellationToken token, object content, bool shouldUseSSL = true) {

@@ -174,7 +174,8 @@ namespace ElneTo
 
         public void Enable()
         {
-            container.GestureRecognizers.Add(tap);
+            if (!container.GestureRecognizers.Contains(tap))
+                container.GestureRecognizers.Add(tap);
         }
     }
 }

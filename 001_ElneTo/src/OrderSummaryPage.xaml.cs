@@ -80,7 +80,7 @@ namespace ElneTo
 
 
             // tracking info button
-            if (transaction.GetType() == typeof(Sale) && transaction.Status == Transaction.OrderStatus.AwaitingShipping || transaction.Status == Transaction.OrderStatus.Shipped)
+            if (transaction.GetType() == typeof(Sale) && (transaction.Status == Transaction.OrderStatus.AwaitingShipping || transaction.Status == Transaction.OrderStatus.Shipped))
             {
                 this.UpdateTrackingInfoButtonLabel();
 

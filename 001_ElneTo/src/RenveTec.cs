@@ -28,9 +28,8 @@ namespace ElneTo
 			var thread = (Thread)model;
 
 			RightText = Common.GetUserFriendlyDate(thread.MostRecentDate);
-			// Only the first two authors are named; a thread with fewer than two authors throws
-			// here rather than showing a shorter name.
-			MainText = $"{thread.Authors[0].UserName}, {thread.Authors[1].UserName}";
+			// Only the first two authors are named; a thread with one author shows that name alone.
+			MainText = thread.Authors.Count > 1 ? $"{thread.Authors[0].UserName}, {thread.Authors[1].UserName}" : thread.Authors[0].UserName;
 			SecondaryText = thread.Subject;
 			TertiaryText = "";
 			SecondaryTextColor = Common.BmailColor;

@@ -44,7 +44,7 @@ namespace ElneTo
     public class ImageCircle : Image
     {
         public static readonly BindableProperty WhiteOutlineWidthProperty =
-            BindableProperty.Create("WhiteOutlineWidth", typeof(float), typeof(BasicButton), 0f,
+            BindableProperty.Create("WhiteOutlineWidth", typeof(float), typeof(ImageCircle), 0f,
                                     BindingMode.TwoWay);
 
         public float WhiteOutlineWidth

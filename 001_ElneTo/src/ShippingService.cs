@@ -62,8 +62,8 @@ namespace ElneTo
                 {
                     string serviceName = (string)estimation?["service_name"];
                     shippingService.Method = new ShippingMethod(serviceName, serviceName);
-                    // Casting a missing or null price to double throws. That sends the whole reply
-                    // to the serviceArray format below.
+                    // Casting a missing or null price to double throws. That leaves the entry out,
+                    // or sends a reply that is not an array to the serviceArray format below.
                     shippingService.CostToWestCoast = (double)estimation?["west_coast"];
                     shippingService.CostToMidwest = (double)estimation?["midwest"];
                     shippingService.CostToEastCoast = (double)estimation?["east_coast"];
@@ -71,10 +71,14 @@ namespace ElneTo
                 }
                 catch
                 {
+                    // A first-format entry without a price is left out.
+                    if (estimations is JArray)
+                        continue;
+
                     // Second format: serviceArray holds one entry per service and destination
                     // pair. Entries are merged by shippingService, so "A/west_coast" and
                     // "A/east_coast" fill two prices on one service.
-                    JToken estimationsList = estimations["serviceArray"];
+                    JToken estimationsList = estimations["serviceArray"] ?? new JArray();
                     Dictionary<string, ShippingService> serviceDict = new Dictionary<string, ShippingService>();
                     foreach (var possibleEstimation in estimationsList)
                     {

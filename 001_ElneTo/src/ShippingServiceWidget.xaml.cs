@@ -14,7 +14,8 @@ namespace ElneTo
         {
             InitializeComponent();
 
-            this.service = service;
+            // With no service, a new one holds what the seller picks and types here.
+            this.service = service ?? new ShippingService();
 
             cost.SetAlignment(TextAlignment.End);
             cost.SetBackgroundText("$");

@@ -169,6 +169,7 @@ namespace ElneTo {
 						} catch (Exception ex) {
 							DisplayException($"We were unable to get a list of offers", ex);
 						}
+						HideSpinner();
 					};
 
 					var vm = new OfferViewModel();

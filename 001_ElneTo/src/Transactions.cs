@@ -94,7 +94,7 @@ namespace ElneTo
 
                 // Anything other than an "ack" of "Success" counts as a failure, even when the
                 // request itself completed.
-                if (jsonResult == null || jsonResult["ack"].ToString() != "Success")
+                if (jsonResult == null || jsonResult["ack"]?.ToString() != "Success")
                     throw new Exception("Unable to accept the offer");
             }
         }

@@ -34,13 +34,16 @@ namespace ElneTo.Android
 			{
 				var createDeviceIdTask = new AwsClient_Android().CreateAmazonDeviceIdAsync(platformSpecificCloudId);
 				var deviceId = await createDeviceIdTask;
-				Prefs_Android prefs = new Prefs_Android();
-				prefs.SavePref(currAmazonDeviceIdKey, deviceId, "NotificationsPrefsName");
-				// Only one saved callback is kept; a later RunWhenDeviceIdIsSaved call replaces
-				// it.
-				if (onDeviceIdSaved != null)
+				lock (onAccessDeviceIdMutex)
 				{
-					onDeviceIdSaved();
+					Prefs_Android prefs = new Prefs_Android();
+					prefs.SavePref(currAmazonDeviceIdKey, deviceId, "NotificationsPrefsName");
+					// Only one saved callback is kept; a later RunWhenDeviceIdIsSaved call replaces
+					// it.
+					if (onDeviceIdSaved != null)
+					{
+						onDeviceIdSaved();
+					}
 				}
 			}
 			catch
@@ -95,9 +98,12 @@ namespace ElneTo.Android
 		{
 			// This flag is never reset, so later RunIfDeviceIdCannotBeObtained callers run their
 			// action right away.
-			determinedDeviceIdIsUnattainable = true;
-			if (onDeviceIdUnableToBeObtained != null)
-				onDeviceIdUnableToBeObtained();
+			lock (onAccessDeviceIdMutex)
+			{
+				determinedDeviceIdIsUnattainable = true;
+				if (onDeviceIdUnableToBeObtained != null)
+					onDeviceIdUnableToBeObtained();
+			}
 		}
 
 		public void RunIfDeviceIdCannotBeObtained(System.Action action)

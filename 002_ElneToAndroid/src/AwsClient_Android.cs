@@ -12,7 +12,7 @@ namespace ElneTo.Android
 	{		
 		public async Task<string> CreateAmazonDeviceIdAsync(string gcmId)
         {
-			var snsClient = GetSnsClient();
+			using var snsClient = GetSnsClient();
 
             CreatePlatformEndpointRequest request = new CreatePlatformEndpointRequest();
             request.Token = gcmId;
@@ -23,7 +23,7 @@ namespace ElneTo.Android
 
 		public async Task<Dictionary<string, string>> IsAmazonDeviceIdEnabled(string deviceId)
 		{
-			var snsClient = GetSnsClient();
+			using var snsClient = GetSnsClient();
 
             var request = new GetEndpointAttributesRequest();
             request.EndpointArn = deviceId;
@@ -32,7 +32,7 @@ namespace ElneTo.Android
 			{
 				return (await snsClient.GetEndpointAttributesAsync(request)).Attributes;
 			}
-			catch
+			catch (NotFoundException)
 			{
 				
 			}
@@ -42,7 +42,7 @@ namespace ElneTo.Android
 
 		public async Task UpdateDeviceId(string gcmId, string amazonDeviceId)
 		{
-			var snsClient = GetSnsClient();
+			using var snsClient = GetSnsClient();
 
 			SetEndpointAttributesRequest request = new SetEndpointAttributesRequest();
 			request.Attributes["Enabled"] = "true";
@@ -60,7 +60,7 @@ namespace ElneTo.Android
 
 		public async Task DeleteDeviceId(string deviceId)
 		{
-			var snsClient = GetSnsClient();
+			using var snsClient = GetSnsClient();
 
             DeleteEndpointRequest request = new DeleteEndpointRequest();
             request.EndpointArn = deviceId;

@@ -174,7 +174,7 @@ namespace ElneTo.Android
 
 			layout.Touch += (sender, e) =>
 			{
-				if (e.Event.Action == MotionEventActions.Outside)
+				if (e.Event.Action == MotionEventActions.Outside || e.Event.Action == MotionEventActions.Cancel)
 				{
 					layout.SetBackgroundColor(backgroundColor);
 				}

@@ -67,16 +67,23 @@ namespace ElneTo.Android
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             FormsWebView = e.NewElement;
             NativeWebView = new global::Android.Webkit.WebView(Context);
             NativeWebView.LayoutParameters = new global::Android.Widget.LinearLayout.LayoutParams(
                 -1, -1, 1f);
 
             NativeWebView.Settings.JavaScriptEnabled = true;
+#if DEBUG
             if ((int)Build.VERSION.SdkInt >= 19)
             {
                 global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
             }
+#endif
 
             SetNativeControl(NativeWebView);
 

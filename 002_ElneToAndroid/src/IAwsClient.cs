@@ -5,7 +5,7 @@ namespace ElneTo.Models
 {
 	/// <summary>
 	/// Amazon SNS endpoints (the "Amazon device ID") for a push token: create, check, update and
-	/// delete. IsAmazonDeviceIdEnabled gives the endpoint's attributes, or null when it cannot be read.
+	/// delete. IsAmazonDeviceIdEnabled gives the endpoint's attributes, or null when the endpoint does not exist.
 	/// </summary>
 	public interface IAwsClient
 	{

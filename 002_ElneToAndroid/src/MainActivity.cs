@@ -66,11 +66,8 @@ namespace ElneTo.Android
 
         public override void OnBackPressed()
         {
-            // Popup handles back first and calls the base handler only when no popup consumed it;
-            // the base is then called again below.
+            // Popup handles back first and calls the base handler only when no popup consumed it.
             Popup.SendBackPressed(base.OnBackPressed);
-
-            base.OnBackPressed();
         }
 
         public static int GetAppVersion(Context context)
@@ -134,12 +131,15 @@ namespace ElneTo.Android
                     onImagesPickedFromGallery(images);
                     onImagesPickedFromGallery = null;
                 }
-                // Camera results reuse this path; the photo file and callback are both cleared
-                // after one delivery.
+                // Camera results reuse this path; the photo is handed on only when the shot was
+                // taken, and the photo file and callback are both cleared after one result.
                 if (onPictureTaken != null && PhotoTaken != null)
                 {
-                    var image = imageUtil.ResizeAndSave(PhotoTaken.AbsolutePath, 1000);
-                    onPictureTaken(image);
+                    if (resultCode == Result.Ok)
+                    {
+                        var image = imageUtil.ResizeAndSave(PhotoTaken.AbsolutePath, 1000);
+                        onPictureTaken(image);
+                    }
                     onPictureTaken = null;
                     PhotoTaken = null;
                 }
@@ -193,7 +193,7 @@ namespace ElneTo.Android
             string path = null;
             // Looks up the MediaStore row with that id to read its file path from the Data column.
             string selector = MediaStore.Images.Media.InterfaceConsts.Id + " =? ";
-            using (var cursor = ManagedQuery(MediaStore.Images.Media.ExternalContentUri, null, selector, new string[] { id }, null))
+            using (var cursor = ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, null, selector, new string[] { id }, null))
             {
                 // When the query returns no cursor the path stays null.
                 if (cursor == null) return path;

@@ -27,9 +27,16 @@ namespace ElneTo.Android
 			string url = websiteUrl.ToUpperInvariant().StartsWith("HTTP") ? websiteUrl : "http://" + websiteUrl;
 			var uri = global::Android.Net.Uri.Parse(url);
 			var intent = new Intent(Intent.ActionView, uri);
-			// A URL that no installed app can open makes StartActivity throw, so true only means
-			// no exception was raised.
-			Forms.Context.StartActivity(intent);
+			// A URL that no installed app can open makes StartActivity throw, and then false is
+			// returned.
+			try
+			{
+				Forms.Context.StartActivity(intent);
+			}
+			catch (ActivityNotFoundException)
+			{
+				return false;
+			}
 			return true;
 		}
 	}

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using ElneTo.Stubs.Server;
 using Xunit;
 
@@ -102,6 +103,28 @@ namespace ElneTo.Tests
             var screen = phone.SignIn();
             Assert.Contains("booth items]", screen);
             Assert.DoesNotContain("[busy]", screen);
+        }
+    }
+
+    [Collection("server reply")]
+    public class AuthTokenTests
+    {
+        [Fact]
+        public async Task AFailedRequestsReportHoldsNoPartOfTheAuthToken()
+        {
+            ServerReply.Set(request => "{errorMessage:{message:'InvalidAuthToken'}}");
+            var token = Authentication.Instance.AuthToken;
+            Authentication.Instance.AuthToken = "a1b2c3d4e5f6g7h8i9j0k1l2m3n4o5p6";
+            try
+            {
+                var e = await Assert.ThrowsAsync<LandeTorException>(LandeTor.GetUserAsync);
+                Assert.DoesNotContain("m3n4o5p6", e.RequestAsStr);
+                Assert.Contains("getUserRequest", e.RequestAsStr);
+            }
+            finally
+            {
+                Authentication.Instance.AuthToken = token;
+            }
         }
     }
 }

@@ -43,7 +43,6 @@ namespace ElneTo.Tests
             Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30), BaseModel.ExtractDateTime(J(json)["d"]));
         }
 
-        // Holds in UTC and west of it; east of UTC the UTC/local round trip moves MinValue on by the offset.
         [Theory]
         [InlineData("{}")]
         [InlineData("{d:'not a date'}")]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ElneTo.Tests
@@ -35,6 +36,41 @@ namespace ElneTo.Tests
             screen = phone.Tap("Question about the brass lamp");
             Assert.True(screen.IndexOf("original &amp; signed.") < screen.IndexOf("is the shade <b>original</b>?"), screen);
             Assert.Equal(4, thread.Messages.Count);
+        }
+
+        [Fact]
+        public void ARefreshedThreadShowsEachMessageOnceAndSendsOneReply()
+        {
+            using var phone = new Phone();
+            phone.SignIn();
+            phone.Do("menu");
+            phone.Tap("[Bmail]");
+            phone.Tap("Question about the brass lamp");
+            var screen = phone.Tap("[Refresh]");
+            Assert.Single(Regex.Matches(screen, Regex.Escape("is the shade <b>original</b>?")));
+
+            phone.Tap("[Reply]");
+            phone.Type("<>:", "It is.");
+            phone.Tap("[Send]");
+            Assert.Equal(4, phone.Server.State.Threads.Single(t => t.Id == "t101").Messages.Count);
+        }
+
+        [Fact]
+        public void AFailedDeleteOrSaveLeavesTheThreadShownWithoutTheSpinner()
+        {
+            using var phone = new Phone();
+            phone.SignIn();
+            phone.Do("menu");
+            phone.Tap("[Bmail]");
+            phone.Tap("Question about the brass lamp");
+            // Gone from the server meanwhile: deleting and saving it fail.
+            phone.Server.State.Threads.RemoveAll(t => t.Id == "t101");
+
+            phone.Tap("[Delete]");
+            Assert.Contains("!! Error: Unable to delete this thread", phone.Tap("[Yes]"));
+            Assert.DoesNotContain("[busy]", phone.Tap("[Ok]"));
+            Assert.Contains("!! Error: Unable to save this thread", phone.Tap("[Save]"));
+            Assert.DoesNotContain("[busy]", phone.Tap("[Ok]"));
         }
     }
 }

@@ -101,5 +101,40 @@ namespace ElneTo.Tests
             Assert.Contains("!! Duplicate Title Error: You already have an item with the same title", phone.Screen);
             Assert.Single(items, i => i.Title == "Copy of Wind-up tin robot, red");
         }
+
+        [Fact]
+        public void ABoothActivatedAfterBeingOfflineListsItsItemsOnRefresh()
+        {
+            using var phone = new Phone();
+            phone.Server.State.Seller.BoothActive = false;
+            phone.OpenBooth();
+            phone.Tap("[Ok]");
+            Assert.Contains("booth being offline", phone.Screen);
+
+            phone.Server.State.Seller.BoothActive = true;
+            phone.Tap("[Refresh]");
+            Assert.Contains("Wind-up tin robot, red", phone.Screen);
+            Assert.Contains("1/2", phone.Screen);
+        }
+
+        [Fact]
+        public void FailedActionsLeaveTheBoothAndTheSummaryUsableAndTheItemAsItWas()
+        {
+            using var phone = new Phone();
+            var items = phone.Server.State.Items;
+            var robot = items.Single(i => i.Title == "Wind-up tin robot, red");
+            phone.OpenBooth();
+
+            // Deleted elsewhere meanwhile: the server refuses what is done to it.
+            items.Remove(robot);
+            Assert.Contains("!! Error: Unable to reserve this item", phone.ActOn(robot.Title, "Reserve"));
+            phone.Tap("[Ok]");
+            phone.Do("tap " + phone.Number(robot.Title));
+            Assert.Contains("[RESERVE LISTING]", phone.Screen);
+            Assert.Contains("!! Error: Unable to delete this listing", phone.Tap("[DELETE LISTING]"));
+            Assert.DoesNotContain("[busy]", phone.Tap("[Ok]"));
+            Assert.Contains("!! Error: Unable to publish this item", phone.Tap("[RESERVE LISTING]"));
+            Assert.DoesNotContain("[busy]", phone.Tap("[Ok]"));
+        }
     }
 }

@@ -31,11 +31,22 @@ namespace ElneTo.Tests
         }
 
         [Fact]
-        public void FromJson_DropsSoldCanceledAndUnknownItemsFromThePage()
+        public void FromJson_KeepsSoldCanceledAndUnknownItemsWithWhatWasRead()
         {
-            var page = Page("{itemID:'s',listingStatus:'Sold'}", "{itemID:'a',listingStatus:'Active',pictureURL:[]}",
+            var page = Page("{itemID:'s',title:'Sold lamp',listingStatus:'Sold'}", "{itemID:'a',listingStatus:'Active',pictureURL:[]}",
                 "{itemID:'c',listingStatus:'Canceled'}", "{itemID:'u',listingStatus:'Ended'}");
-            Assert.Equal(new[] { "a" }, page.Items.Select(i => i.ID));
+            Assert.Equal(new[] { "s", "a", "c", "u" }, page.Items.Select(i => i.ID));
+            Assert.Equal(("Sold lamp", Item.Status.Sold), (page.Items[0].Title, page.Items[0].ItemStatus));
+        }
+
+        [Theory]
+        [InlineData("itemID:'1',listingStatus:'Active'")]
+        [InlineData("itemID:'1',listingStatus:'Active',pictureURL:[],shipToLocations:[{region:'Europe'}]")]
+        [InlineData("itemID:'1',listingStatus:'Active',pictureURL:[],shippingCostSummary:{shippingType:'Flat',shippingServices:[{code:'UPSGround'}]}")]
+        public void FromJson_AFieldLeftOutKeepsTheItemAndTheRestOfThePage(string fields)
+        {
+            var page = Page("{" + fields + "}", "{itemID:'2',listingStatus:'Active',pictureURL:['http://x/2.png']}");
+            Assert.Equal(new[] { "1", "2" }, page.Items.Select(i => i.ID));
         }
 
         [Theory]

@@ -70,6 +70,45 @@ namespace ElneTo.Tests
             Assert.Contains("Home & Garden > Lighting > Table Lamps", summary);
             Assert.Contains("Flat rate: USPS Priority Mail, $6.50", summary);
         }
+        [Fact]
+        public void EditingAnItem_EmptiesTheDescriptionDropsAnUnpricedOptionAndTheCountriesAndKeepsAUserTrait()
+        {
+            using var phone = new Phone();
+            var tumblers = phone.Server.State.Items.Single(i => i.Title == "Set of six amber depression glass tumblers");
+            tumblers.Pictures = new() { "gone.png" };
+            tumblers.Intl.Add(new ElneTo.Stubs.Server.State.Intl { Region = "Europe", Type = "Flat", Cost = 30 });
+            tumblers.Specifics.Add(new ElneTo.Stubs.Server.State.Specific { Name = "Style", Value = new() { "Art deco", "Retro" } });
+            phone.OpenBooth();
+            phone.Do("tap " + phone.Number(tumblers.Title));
+            phone.Tap("[EDIT]");
+
+            // A photo that can't be downloaded does not hold the page.
+            Assert.Contains("(ItemFormSecondPage)", phone.Tap("[NEXT]"));
+            phone.Do($"type {phone.NumberAfter("Display HTML")}");
+            phone.Tap("[NEXT]");
+            // A trait of the seller's own with two values offers both, ticked.
+            var trait = phone.Tap("[Style Art deco, Retro");
+            Assert.Contains("(on) Art deco", trait);
+            Assert.Contains("(on) Retro", trait);
+            phone.Tap("[DONE]");
+            phone.Tap("[NEXT]");
+
+            phone.Tap("[Ship to 1 regions");
+            Assert.Contains("[No shipping outside the US", phone.Tap("| Don't ship outside the US"));
+            phone.Tap("[Flat rate: UPS Ground");
+            phone.Tap("| Flat rate");
+            phone.Do($"type {phone.NumberAfter("Cost to buyer")} 0");
+            phone.Tap("[DONE]");
+            var form = phone.Tap("[Continue]");
+            Assert.Contains("[Flat rate: UPS Ground, $12.00", form);
+            Assert.DoesNotContain("USPS Retail Ground", form);
+            phone.Tap("[UPDATE ITEM]");
+
+            Assert.Equal("", tumblers.Description);
+            Assert.Empty(tumblers.Intl);
+            Assert.Equal(("UPSGround", 12.0), (tumblers.Shipping.Services.Single().Code, tumblers.Shipping.Services.Single().Cost));
+            Assert.Contains(tumblers.Specifics, s => s.Name == "Style" && s.Value.SequenceEqual(new[] { "Art deco", "Retro" }));
+        }
     }
 
     [Collection("server reply")]

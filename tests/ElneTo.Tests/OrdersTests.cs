@@ -17,6 +17,7 @@ namespace ElneTo.Tests
             phone.Tap("[Offers]");
             var offers = phone.Do("tap " + phone.NumberAfter("Wind-up tin robot"));
             Assert.DoesNotContain("Wind-up tin robot", offers);
+            Assert.DoesNotContain("[busy]", offers);
             Assert.Equal("Invoiced", phone.Server.State.Orders.Single(o => o.Id == "90101").Status);
 
             phone.Tap("[Sales]");

@@ -112,6 +112,14 @@ namespace ElneTo.Tests
         }
 
         [Fact]
+        public async Task AnArrayEntryWithoutAPriceIsLeftOutAndTheOthersReturned()
+        {
+            var services = await Estimate("[{service_name:'Priority',service_code:'P1',west_coast:7.1,east_coast:8.3}," +
+                "{service_name:'Ground',service_code:'G1',west_coast:5,midwest:4,east_coast:6}]");
+            Assert.Equal(new[] { "Ground|Ground|G1|5 4 6" }, services.Select(Read));
+        }
+
+        [Fact]
         public async Task ReadsAServiceArrayMergingDestinationsPerService()
         {
             var services = await Estimate("{serviceArray:[" +
