@@ -39,9 +39,9 @@ namespace ElneTo
                 string price = i.Price;
 
                 double val;
-                // TryParse uses the device's current culture, so "10.5" may fail to parse on
-                // locales with a comma decimal separator.
-                bool ok = System.Double.TryParse(price, out val);
+                // The server's prices use a dot decimal, so they are parsed with en-US whatever
+                // the device's culture.
+                bool ok = System.Double.TryParse(price, NumberStyles.Number, new CultureInfo("en-US"), out val);
                 if (ok)
                 {
                     // Formatted with en-US so the symbol and separators never follow the device,

@@ -38,5 +38,16 @@ namespace ElneTo.Tests
             var order = phone.Server.State.Orders.Single(o => o.Id == "90002");
             Assert.Equal(("Shipped", "USPS", "9400100000000000000001", "Left at the door"), (order.Status, order.Carrier, order.Tracking, order.Notes));
         }
+
+        [Fact]
+        public void AnOrderSummaryShowsTheServersDotDecimalPricesOnAPhoneWithCommaDecimals()
+        {
+            using var phone = new Phone(locale: "de_DE.UTF-8");
+            phone.SignIn();
+            phone.Do("menu");
+            phone.Tap("[Orders]");
+            var summary = phone.Tap("Pressed glass cake stand").Split('\n').Select(l => l.Trim()).ToList();
+            Assert.Equal("$27.00", summary[summary.IndexOf("Pressed glass cake stand") + 1]);
+        }
     }
 }

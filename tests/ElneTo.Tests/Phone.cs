@@ -22,7 +22,7 @@ namespace ElneTo.Tests
         Process process;
         public string Screen { get; private set; }
 
-        public Phone(StubServer server = null, string dataDir = null, string notification = null)
+        public Phone(StubServer server = null, string dataDir = null, string notification = null, string locale = null)
         {
             ownsServer = server == null;
             Server = server ?? StubServer.Start();
@@ -37,6 +37,7 @@ namespace ElneTo.Tests
             start.Environment["ELNETO_SERVER"] = Server.BaseUrl;
             start.Environment["ELNETO_DATA"] = DataDir;
             if (notification != null) start.Environment["ELNETO_NOTIFICATION"] = notification;
+            if (locale != null) start.Environment["LC_ALL"] = locale;
             process = Process.Start(start);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();
