@@ -127,7 +127,7 @@ namespace ElneTo {
         }
 
         private void UpdateUIToMatchShippingInfo() {
-            packageSizeButton.SetText(shippingInfo.Size.GetDescription(), shippingInfo.Size == PackageSize.undefined? Color.Gray: Color.Black);
+            packageSizeButton.SetText(shippingInfo.Size.GetDescription(), shippingInfo.Size == PackageSize.Unspecified? Color.Gray: Color.Black);
             if (shippingInfo.Carrier == null) {
                 carrierButton.SetText("Select a carrier", Color.Gray);
             }
@@ -148,7 +148,7 @@ namespace ElneTo {
         }
         
         private bool IsConfigComplete() {
-            if (shippingInfo.Size == PackageSize.undefined) {
+            if (shippingInfo.Size == PackageSize.Unspecified) {
                 return false;
             }
             if (shippingInfo.Carrier == null) {

@@ -15,10 +15,6 @@ namespace ElneTo
 		public enum Status
 		{
 			ForSale,
-			// Live is the name the booth list uses for ForSale; NotSet is the value a status has
-			// until it is set, which is also ForSale's.
-			Live = ForSale,
-			NotSet = ForSale,
 			ReadyToPost,
 			MissingFields,
 			Reserved,

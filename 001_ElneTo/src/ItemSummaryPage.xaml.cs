@@ -310,10 +310,9 @@ namespace ElneTo
 
         private void SetUpReservePublishButton()
         {
-            // The button's role is fixed when the page is built: an item with no status can be
-            // reserved, a reserved or ready item can be published, and any other status hides the
-            // button.
-            if (item.ItemStatus == Item.Status.NotSet)
+            // The button's role is fixed when the page is built: a for-sale item can be reserved,
+            // a reserved or ready item can be published, and any other status hides the button.
+            if (item.ItemStatus == Item.Status.ForSale)
             {
                 this.reservePublishButton.SetText("RESERVE LISTING", Color.Black);
 

@@ -211,7 +211,7 @@ namespace ElneTo
 			MainText = item.Title == null || item.Title.Length == 0 ? "Missing a title" : item.Title;
 			SecondaryText = item.ItemStatusString;
 			SecondaryTextColor = Common.BoothColor;
-			if (item.ItemStatus == Item.Status.Live)
+			if (item.ItemStatus == Item.Status.ForSale)
 				SecondaryTextIcon = Common.GetPathToImage("status_green_sm");
 			else if (item.ItemStatus == Item.Status.MissingFields)
 				SecondaryTextIcon = Common.GetPathToImage("status_orange_sm");
