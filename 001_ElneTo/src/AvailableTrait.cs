@@ -26,15 +26,15 @@ namespace ElneTo {
             };
         }
 
-        public static async System.Threading.Tasks.Task RequestAndSetTraitsAsync(Item i, Action<string> onError) {
+        public static async System.Threading.Tasks.Task RequestAndSetTraitsAsync(Item item, Action<string> onError) {
             // Uses the last category in the path, the one chosen most recently. If Specifics or
             // Categories is null or empty, this gives null and the method returns without adding
             // any traits.
-            Category category = i.Specifics?.Categories?.LastOrDefault();
+            Category category = item.Specifics?.Categories?.LastOrDefault();
             if (category == null) {
                 return;
             }
-            var resp = null as Json.Linq.JObject;
+            Json.Linq.JObject resp = null;
             try {
                 // On failure the error is reported and handed to onError, and no traits are added.
                 // So AvailableTraits stays as it was.
@@ -45,7 +45,7 @@ namespace ElneTo {
                 return;
             }
 
-            // Each trait is put into i.Specifics as it is read. The list builds up across the loop
+            // Each trait is put into item.Specifics as it is read. The list builds up across the loop
             // instead of being replaced in one step.
             foreach (var traitObj in resp["getCategoryTraitsResponse"]?["traitArray"] ?? new Json.Linq.JArray()) {
                 string name = traitObj["label"]?.ToString();
@@ -60,10 +60,10 @@ namespace ElneTo {
                 availTrait.Options = new ObservableCollection<string>();
                 if(values != null) {
                     for(int j=0; j < values.Count; j++) {
-                        string name2 = WebUtility.HtmlDecode(values[j]["name"].ToString());
+                        string optionName = WebUtility.HtmlDecode(values[j]["name"].ToString());
                         // A value of "-" is dropped, so it never shows up as an option.
-                        if(name2 != "-") {
-                            availTrait.Options.Add(name2);
+                        if(optionName != "-") {
+                            availTrait.Options.Add(optionName);
                         }
                     }
                 }
@@ -72,10 +72,10 @@ namespace ElneTo {
                 // to the front, so of several highlighted traits the one read last ends up first.
                 if(GoogleAttributesToHighlight.Contains(availTrait.Name.ToLower())) {
                     //at beginning
-                    i.Specifics.AddTrait(availTrait, true);
+                    item.Specifics.AddTrait(availTrait, true);
                 }else {
                     //at end
-                    i.Specifics.AddTrait(availTrait);
+                    item.Specifics.AddTrait(availTrait);
                 }
             }
         }
@@ -105,9 +105,9 @@ namespace ElneTo {
         /// The match ignores case. If nothing matches, the result is null.
         /// </summary>
         public static KnownTrait GetKnownTrait(string title) {
-            foreach(var krw in KnownTraitsToDescribe) {
-                if(krw.Title.ToLower() == title.ToLower()) {
-                    return krw;
+            foreach(var knownTrait in KnownTraitsToDescribe) {
+                if(knownTrait.Title.ToLower() == title.ToLower()) {
+                    return knownTrait;
                 }
             }
             return null;

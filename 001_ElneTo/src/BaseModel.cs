@@ -19,31 +19,31 @@ namespace ElneTo
         public delegate void OnErrorHandler(string errorMsg);
 
         //returns null if a node at any position doesn't exist
-        public static JToken ExtractJToken(JToken fullDynamic, params string[] path)
+        public static JToken ExtractJToken(JToken root, params string[] path)
         {            
-            var currentDynamic = fullDynamic;
-            foreach (var val in path)
+            var current = root;
+            foreach (var key in path)
             {
                 try
                 {
-                    currentDynamic = currentDynamic[val];
+                    current = current[key];
                 }catch
                 {
                     return null;
                 }                
             }
-            return currentDynamic;
+            return current;
         }
 
-        public static string ExtractString(JObject futureString)
+        public static string ExtractString(JObject jObject)
         {
-            if (futureString == null)
+            if (jObject == null)
             {
                 return "";            
             }
             else
             {
-                return futureString.ToString();
+                return jObject.ToString();
             }
         }
 
@@ -135,7 +135,7 @@ namespace ElneTo
                     // A bad date string is reported to AppCenter and the method still returns the
                     // fallback value.
                     var exception = new Exception("Unable to save the following as a DateTime:" + token.Value<string>());
-                    Microsoft.AppCenter.Crashes.Crashes.TrackError(exception);
+                    Crashes.TrackError(exception);
                 }
             }
                         

@@ -41,9 +41,7 @@ namespace ElneTo
 		}
 
 		public async Task ReloadAsync() {
-			JObject resp = null;
-
-			resp = await LandeTor.GetBoothStatsAsync (NumDays);
+			JObject resp = await LandeTor.GetBoothStatsAsync (NumDays);
 
 			var revenues = resp ["getBoothStatsResponse"] ["revenue"];
 			// Each entry is a pair of date then value; a repeated date overwrites the earlier

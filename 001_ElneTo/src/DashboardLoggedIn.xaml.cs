@@ -159,27 +159,27 @@ namespace ElneTo {
       int maxViews = 0;
       // Walks from 14 days ago up to yesterday, oldest first, so the chart labels read left to
       // right in date order. Today is never included.
-      for (int numDaysFromToday = 14; numDaysFromToday > 0; numDaysFromToday--) {
+      for (int numDaysFromToday = BoothStats.NumDays; numDaysFromToday > 0; numDaysFromToday--) {
         // Lookups below use this exact midnight DateTime as the key. Data only shows up if the
         // stats dictionaries are keyed by local-midnight dates, not by timestamps.
-        var dateRightBeforeMidnight = DateTime.Today.Subtract(TimeSpan.FromDays(numDaysFromToday));
+        var day = DateTime.Today.Subtract(TimeSpan.FromDays(numDaysFromToday));
 
         // x axis = date
-        javascriptCommands += "revenueData.labels.push(\"" + dateRightBeforeMidnight.ToString("MM/dd", CultureInfo.InvariantCulture) + "\");";
-        javascriptCommands += "viewsData.labels.push(\"" + dateRightBeforeMidnight.ToString("MM/dd", CultureInfo.InvariantCulture) + "\");";
+        javascriptCommands += "revenueData.labels.push(\"" + day.ToString("MM/dd", CultureInfo.InvariantCulture) + "\");";
+        javascriptCommands += "viewsData.labels.push(\"" + day.ToString("MM/dd", CultureInfo.InvariantCulture) + "\");";
 
         // y axis = revenue, or views
-        if (stats.Revenues.ContainsKey(dateRightBeforeMidnight)) {
+        if (stats.Revenues.ContainsKey(day)) {
           // Uses the invariant culture so a comma decimal separator can't turn into a second
           // argument to push().
-          javascriptCommands += "revenueData.datasets[0].data.push(" + stats.Revenues[dateRightBeforeMidnight].ToString(CultureInfo.InvariantCulture) + ");";
+          javascriptCommands += "revenueData.datasets[0].data.push(" + stats.Revenues[day].ToString(CultureInfo.InvariantCulture) + ");";
         }
         else {
           javascriptCommands += "revenueData.datasets[0].data.push(0);";
         }
-        if (stats.BoothViews.ContainsKey(dateRightBeforeMidnight)) {
-          javascriptCommands += "viewsData.datasets[0].data.push(" + stats.BoothViews[dateRightBeforeMidnight] + ");";
-          maxViews = Math.Max(maxViews, stats.BoothViews[dateRightBeforeMidnight]);
+        if (stats.BoothViews.ContainsKey(day)) {
+          javascriptCommands += "viewsData.datasets[0].data.push(" + stats.BoothViews[day] + ");";
+          maxViews = Math.Max(maxViews, stats.BoothViews[day]);
         }
         else {
           javascriptCommands += "viewsData.datasets[0].data.push(0);";

@@ -23,7 +23,7 @@ namespace ElneTo
                 Service = Service?.Copy(),
                 Cost = Cost,
 
-                Destinations = Destinations?.Select(destination => destination).ToList()
+                Destinations = Destinations?.ToList()
             };
         }
 

@@ -55,8 +55,8 @@ namespace ElneTo
 		/// </summary>
 		public bool IsMissingRequiredInfo()
 		{
-			bool isMissingJsonSpecificInfo = !Specifics.HaveCategoriesBeenChosen();
-			return (Title == null || Title.Length == 0 || isMissingJsonSpecificInfo || Price == null || Price.Length == 0 
+			bool isMissingCategory = !Specifics.HaveCategoriesBeenChosen();
+			return (Title == null || Title.Length == 0 || isMissingCategory || Price == null || Price.Length == 0 
 				|| Quantity <= 0);
 		}
 
@@ -445,14 +445,14 @@ namespace ElneTo
 			{
 				return ThumbnailPhoto;
 			}
-			return GetFirstPhoto();
+			return GetFirstDownloadedPhoto();
 		}
 
 		/// <summary>
 		/// Only downloaded photos count here. IndexOfFirstPhoto takes any non-null slot, so the two
 		/// can point at different photos.
 		/// </summary>
-		public Photo GetFirstPhoto()
+		public Photo GetFirstDownloadedPhoto()
 		{
 			for (int i = 0; i < Photos.Count; i++)
 			{

@@ -179,7 +179,7 @@ namespace ElneTo
                 // The United States entry is skipped since this fills only international shipping.
                 if (region != null && region.ToLower() != "united states")
                 {
-                    shipping.Destinations.Add(ShippingDestinationExtensions.GetDestinationFromAPIValue(region.ToString()));
+                    shipping.Destinations.Add(ShippingDestinationExtensions.GetDestinationFromAPIValue(region));
 
                     // Only the first region with a cost that parses sets the cost; later regions
                     // don't overwrite it.
@@ -214,17 +214,17 @@ namespace ElneTo
                 return;
             }
 
-            bool flatService = false;
+            bool hasFreeService = false;
             foreach (JToken service in services) 
             {
                 double.TryParse(service["shippingServiceCost"]?.ToString(), out double cost);
                 // Only the first zero-cost service becomes the free one; further zero-cost
                 // services are added as paid services with cost 0.
-                if (cost <= 0 && !flatService)
+                if (cost <= 0 && !hasFreeService)
                 {
                     shipping.SetFreeShippingService(new ShippingService(new ShippingMethod(service["code"]?.ToString(), service["name"]?.ToString())));
                     shipping.FreeShippingService.ServiceCode = service["code"]?.ToString();
-                    flatService = true;
+                    hasFreeService = true;
                 }
                 else
                 {
@@ -241,9 +241,9 @@ namespace ElneTo
         {
             shipping.SetShippingPaymentTypeTo(ShippingPaymentType.Calculated);
 
-            string carr = shippingSummary?["carrier"]?.ToString();
-            if (carr != null && ShippingCarrier.ByDisplayName.ContainsKey(carr))
-                shipping.Carrier = ShippingCarrier.ByDisplayName[carr];
+            string carrierName = shippingSummary?["carrier"]?.ToString();
+            if (carrierName != null && ShippingCarrier.ByDisplayName.ContainsKey(carrierName))
+                shipping.Carrier = ShippingCarrier.ByDisplayName[carrierName];
 
             // A weight that is missing or won't parse becomes 0.
             double.TryParse(shippingSummary?["shippingLbs"]?.ToString(), out double lbs);

@@ -279,7 +279,7 @@ namespace ElneTo {
         /// </summary>
         public AppliedTrait Copy() {
             // The array is copied, but the strings themselves are shared. A null Value stays null.
-            return new AppliedTrait(Name, Value?.Select(val=>val)?.ToArray());
+            return new AppliedTrait(Name, Value?.ToArray());
         }
     }
 }

@@ -81,13 +81,11 @@ namespace ElneTo {
             }
             itemProperties["itemSpecifics"] = item.Specifics.GetAllAppliedTraitsForAPI();
 
-            object objectToSend = requestAsDictionary;
-
             // A null ID means the item has never been listed, so it is added; otherwise it is
             // revised.
             string requestName = item.ID == null ? "addFixedPriceItem": "reviseFixedPriceItem";
             Analytics.TrackEvent("List item API request was sent");
-            var itemResponse = await PostItemAddingMimeImagesAsync(item.Photos, JsonConvert.SerializeObject(objectToSend), requestName);
+            var itemResponse = await PostItemAddingMimeImagesAsync(item.Photos, JsonConvert.SerializeObject(requestAsDictionary), requestName);
             // A response whose ack does not contain Success is only logged to analytics and is not
             // raised to the caller.
             if (itemResponse["ack"]?.ToString().Contains("Success") != true) {
@@ -219,16 +217,16 @@ namespace ElneTo {
             return await SendRequestWithRetryAsync(CancellationToken.None, request);
         }
 
-        public static async Task<JObject> GetBoothItemsAsync(string keywords, int pageNum, string boothId) {
+        public static async Task<JObject> GetBoothItemsAsync(string keywords, int pageNum, string boothName) {
             // Limits the results to these four listing states.
-            var items = new List<string>() { "for_sale", "ready_to_post", "missing_fields", "reserved" };
+            var listingStatuses = new List<string>() { "for_sale", "ready_to_post", "missing_fields", "reserved" };
             var request = new {
                 getItemsRequest = new {
                     requesterCredentials = new {
                         elnorixAuthToken = Authentication.Instance.AuthToken
                     },
-                    userId = boothId,
-                    listingStatus = items,
+                    userId = boothName,
+                    listingStatus = listingStatuses,
                     numItems = PageContainer<Item>.NumItemsInPage,
                     page = pageNum,
                     sortOrder = "newest",
@@ -566,13 +564,13 @@ namespace ElneTo {
             return true;
         }
 
-        static string ReplaceAuthTokenWithUserName(object content) {
+        static string RemoveAuthToken(object content) {
             // Drops the credentials block up to the end of the token's value, so no part of the
             // token appears in error reports.
             return Regex.Replace(JsonConvert.SerializeObject(content), "\"requesterCredentials.+elnorixAuthToken\":\"[^\"]*", "REMOVED AUTH TOKEN");
         }
 
-        static async Task<JObject> SendRequestWithRetryAsync(System.Threading.CancellationToken token, object content, bool shouldUseSSL = true) {
+        static async Task<JObject> SendRequestWithRetryAsync(CancellationToken token, object content, bool shouldUseSSL = true) {
             string response = null;
 
             // Exactly one retry is made, with no delay, and any exception on the first try
@@ -584,7 +582,7 @@ namespace ElneTo {
                     // The same content object is sent again on the retry.
                     response = await SendRequestAsync(shouldUseSSL ? SecureApiUrl : StandardApiUrl, content, token);
                 } catch (Exception e) {
-                    throw new LandeTorException(e.Message, e) { RequestAsStr = ReplaceAuthTokenWithUserName(content), Description = "SendRequestAsync threw an exception on the second try" };
+                    throw new LandeTorException(e.Message, e) { RequestAsStr = RemoveAuthToken(content), Description = "SendRequestAsync threw an exception on the second try" };
                 }
             }
 
@@ -592,7 +590,7 @@ namespace ElneTo {
             try {
                 jsonResponse = JsonConvert.DeserializeObject<JObject>(response);
             } catch (Exception e) {
-                throw new LandeTorException(e.Message, e) { RequestAsStr = ReplaceAuthTokenWithUserName(content), Description = "threw an exception trying to deserialize object" };
+                throw new LandeTorException(e.Message, e) { RequestAsStr = RemoveAuthToken(content), Description = "threw an exception trying to deserialize object" };
             }
 
             // An application-level error in a successful HTTP response is turned into an exception
@@ -600,19 +598,19 @@ namespace ElneTo {
             var errorMessage = jsonResponse["errorMessage"];
             if (errorMessage != null) {
                 var msg = errorMessage["message"].ToString();
-                throw new LandeTorException(msg, new Exception(msg)) { RequestAsStr = ReplaceAuthTokenWithUserName(content), Description = "response contained an error message: " + msg };
+                throw new LandeTorException(msg, new Exception(msg)) { RequestAsStr = RemoveAuthToken(content), Description = "response contained an error message: " + msg };
             }
             return jsonResponse;
         }
 
-        static async Task<string> SendRequestAsync(string url, object dynData, CancellationToken cancellationToken) {
+        static async Task<string> SendRequestAsync(string url, object data, CancellationToken cancellationToken) {
             HttpContent content = null;
             // Multipart content is passed through as it is; any other object is serialized to
             // JSON.
-            if (dynData.GetType() != typeof(MultipartFormDataContent)) {
-                content = GetHttpContent(dynData);
+            if (data.GetType() != typeof(MultipartFormDataContent)) {
+                content = GetHttpContent(data);
             } else {
-                content = dynData as MultipartFormDataContent;
+                content = data as MultipartFormDataContent;
             }
 
             using (var client = DependencyService.Get<IMisc>().HttpClient()) {

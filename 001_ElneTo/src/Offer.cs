@@ -25,10 +25,10 @@ namespace ElneTo
             SetOfferAmount(offerData);
         }
 
-        public void SetOfferAmount(JToken dyn)
+        public void SetOfferAmount(JToken offerData)
         {
             // The offer amount is read from amountPaid.
-            OfferAmount = ExtractFloat(dyn["order"]["amountPaid"]);
+            OfferAmount = ExtractFloat(offerData["order"]["amountPaid"]);
         }
     }
 }

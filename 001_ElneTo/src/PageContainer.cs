@@ -25,7 +25,7 @@ namespace ElneTo {
 		public bool HasMorePages() {
 			// Pages are the item total divided by page size rounded up, so 20 items give 2 pages
 			// and 21 give 3; zero items means no further pages.
-			return CurrPage < Math.Ceiling ((double)NumItemsAcrossAllPages / (double)NumItemsInPage);
+			return CurrPage < Math.Ceiling ((double)NumItemsAcrossAllPages / NumItemsInPage);
 		}
 
 		public bool HasPreviousPages() {
@@ -51,8 +51,8 @@ namespace ElneTo {
 			Items.Insert (i, item);
 		}
 
-		public void Sort(Comparison<T> par) {
-			Items.Sort (par);
+		public void Sort(Comparison<T> comparison) {
+			Items.Sort (comparison);
 		}
 
 	}

@@ -82,20 +82,20 @@ namespace ElneTo
                     Dictionary<string, ShippingService> serviceDict = new Dictionary<string, ShippingService>();
                     foreach (var possibleEstimation in estimationsList)
                     {
-                        string serviceCode = (possibleEstimation["shippingService"])?.ToString();
+                        string serviceCode = possibleEstimation["shippingService"]?.ToString();
                         if (serviceDict.ContainsKey(serviceCode))
                         {
-                            string destination = (possibleEstimation["destination"])?.ToString();
+                            string destination = possibleEstimation["destination"]?.ToString();
                             SetPriceForDestination(serviceDict[serviceCode], destination, ToDouble(possibleEstimation["price"]));
                         }
                         else
                         {
                             serviceDict[serviceCode] = new ShippingService
                             {
-                                Method = new ShippingMethod((possibleEstimation["shippingService"])?.ToString(), (possibleEstimation["shippingServiceDisplayName"]) == null ? (possibleEstimation["shippingService"])?.ToString() : (possibleEstimation["shippingServiceDisplayName"])?.ToString()),
-                                ServiceCode = possibleEstimation["shippingServiceCode"] == null ? (possibleEstimation["shippingService"])?.ToString() : (possibleEstimation["shippingServiceCode"])?.ToString()
+                                Method = new ShippingMethod(possibleEstimation["shippingService"]?.ToString(), possibleEstimation["shippingServiceDisplayName"] == null ? possibleEstimation["shippingService"]?.ToString() : possibleEstimation["shippingServiceDisplayName"]?.ToString()),
+                                ServiceCode = possibleEstimation["shippingServiceCode"] == null ? possibleEstimation["shippingService"]?.ToString() : possibleEstimation["shippingServiceCode"]?.ToString()
                             };
-                            SetPriceForDestination(serviceDict[serviceCode], (possibleEstimation["destination"])?.ToString(), ToDouble(possibleEstimation["price"]));
+                            SetPriceForDestination(serviceDict[serviceCode], possibleEstimation["destination"]?.ToString(), ToDouble(possibleEstimation["price"]));
                         }
 
                     }

@@ -72,24 +72,24 @@ namespace ElneTo
             Items = ExtractItems(dataObj["order"]["itemArray"]);
             DateSold = ExtractDateSold(dataObj);
             Buyer = ExtractString(dataObj["order"]["buyerUserName"]);
-            var dynShippingAddress = dataObj["order"]["shippingAddress"];
+            var shippingAddress = dataObj["order"]["shippingAddress"];
             // With no shipping address, BuyerAddress is empty rather than null.
-            if (null == dynShippingAddress)
+            if (null == shippingAddress)
             {
                 BuyerAddress = "";
             }
             else
             {
-                BuyerAddress = ExtractString(dynShippingAddress["name"]) + "\n";
-                BuyerAddress = BuyerAddress + ExtractString(dynShippingAddress["street1"]) + "\n";
-                var line2 = ExtractString(dynShippingAddress["street2"]);
+                BuyerAddress = ExtractString(shippingAddress["name"]) + "\n";
+                BuyerAddress = BuyerAddress + ExtractString(shippingAddress["street1"]) + "\n";
+                var line2 = ExtractString(shippingAddress["street2"]);
                 // The second street line is added only when it is present and non-empty.
                 if (line2 != null && line2.Length > 0)
                     BuyerAddress = BuyerAddress + line2 + "\n";
-                BuyerAddress = BuyerAddress + ExtractString(dynShippingAddress["cityName"]) + ", " +
-                               ExtractString(dynShippingAddress["stateOrProvince"]) + " " +
-                               ExtractString(dynShippingAddress["postalCode"]) + "\n";
-                BuyerAddress += ExtractString(dynShippingAddress["country"]);
+                BuyerAddress = BuyerAddress + ExtractString(shippingAddress["cityName"]) + ", " +
+                               ExtractString(shippingAddress["stateOrProvince"]) + " " +
+                               ExtractString(shippingAddress["postalCode"]) + "\n";
+                BuyerAddress += ExtractString(shippingAddress["country"]);
             }
             ID = ExtractString(dataObj["order"]["orderID"]);
             Subtotal = ExtractFloat(dataObj["order"]["subtotal"]);
@@ -106,11 +106,11 @@ namespace ElneTo
             }
         }
 
-        public static OrderStatus ExtractOrderStatus(JToken statusObj)
+        public static OrderStatus ExtractOrderStatus(JToken dataObj)
         {
             // A missing order or orderStatus field is passed to ExtractString as null, and
             // Contains is then called on the result.
-            var orderStatus = ExtractString(statusObj["order"]?["orderStatus"]);
+            var orderStatus = ExtractString(dataObj["order"]?["orderStatus"]);
             // The checks run in order, so a status containing both "Shipped" and "Completed" is
             // reported as Shipped.
             if (orderStatus.Contains("Shipped"))
@@ -121,13 +121,13 @@ namespace ElneTo
             {
                 //dateshipped is never set, because belbenix doesn't record it as we do,
                 //so, instead, arbitrarily say that an item is shipped if some time has passed since the sale
-                var dateSold = ExtractDateSold(statusObj);
+                var dateSold = ExtractDateSold(dataObj);
                 // For example, a completed order created 61 days before today is reported as
                 // Shipped.
                 if (dateSold + TimeSpan.FromDays(NumDaysSellerIsExpectedToShipWithin) < DateTime.Today)
                     return OrderStatus.Shipped;
 
-                var paymentStatus = ExtractString(statusObj["order"]?["checkoutStatus"]?["status"]);
+                var paymentStatus = ExtractString(dataObj["order"]?["checkoutStatus"]?["status"]);
                 // A completed order that is still invoiced is awaiting payment, not shipping.
                 if (paymentStatus.Contains("Invoiced"))
                     return OrderStatus.AwaitingPayment;
@@ -142,9 +142,9 @@ namespace ElneTo
             return OrderStatus.Unknown;
         }
 
-        static DateTime ExtractDateSold(JToken order)
+        static DateTime ExtractDateSold(JToken dataObj)
         {
-            return ExtractDateTime(order["order"]["createdTime"]);
+            return ExtractDateTime(dataObj["order"]["createdTime"]);
         }
 
         private List<Item> ExtractItems(JToken itemArray)
@@ -155,14 +155,14 @@ namespace ElneTo
             return items;
         }
 
-        private Item ExtractItem(JToken dynItem, int itemIndex)
+        private Item ExtractItem(JToken itemEntry, int itemIndex)
         {
             return new Item
             {
-                ID = ExtractString(dynItem["item"]["itemID"]),
-                Title = ExtractString(dynItem["item"]["title"]),
-                Price = ExtractString(dynItem["item"]["price"]),
-                ThumbnailPhoto = new Photo(ExtractString(dynItem["item"]["thumbnailURL"]), false),
+                ID = ExtractString(itemEntry["item"]["itemID"]),
+                Title = ExtractString(itemEntry["item"]["title"]),
+                Price = ExtractString(itemEntry["item"]["price"]),
+                ThumbnailPhoto = new Photo(ExtractString(itemEntry["item"]["thumbnailURL"]), false),
             };
         }
     }

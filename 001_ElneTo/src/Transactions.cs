@@ -120,8 +120,7 @@ namespace ElneTo
             try
             {
                 Offers.Items = new List<Offer>();
-                var jsonOffers = await LandeTor.GetTransactionsAsync(Offers.CurrPage, true);
-                ParseOffers(jsonOffers);
+                ParseOffers(await LandeTor.GetTransactionsAsync(Offers.CurrPage, true));
             }
             catch (Exception e)
             {

@@ -49,7 +49,7 @@ namespace ElneTo {
 			}
 			DateTime oneHourAgo = DateTime.Now.AddMinutes (-60);
 			if (inst.BoothName == null || inst.UserId == null || inst.UserName == null || inst.Email == null 
-				|| inst.BoothTitle == null || inst.TimeLastUpdated == null || inst.TimeLastUpdated < oneHourAgo || inst.ProfilePic == null) {
+				|| inst.BoothTitle == null || inst.TimeLastUpdated < oneHourAgo || inst.ProfilePic == null) {
 				await inst.ReloadCurrentUserAsync ();
 			}
 			// Booth ownership is asked of the server on every first load, even when the cached
@@ -86,10 +86,10 @@ namespace ElneTo {
 			var resp = await LandeTor.GetUserAsync ();
 			ParseUserInfo (resp);
 			try {
-				var jsonStr = await LandeTor.GetBoothInfoAsync (UserName);
+				var boothInfo = await LandeTor.GetBoothInfoAsync (UserName);
 				// A missing booth path throws and is caught, so a seller without a listed booth
 				// gets an empty title rather than a failure.
-				BoothTitle = ExtractString (jsonStr ["getBoothResponse"] ["store"] ["name"]);
+				BoothTitle = ExtractString (boothInfo ["getBoothResponse"] ["store"] ["name"]);
 			} catch {
 				// May be unable to retrieve any info if user's booth has no items
 				BoothTitle = "";
