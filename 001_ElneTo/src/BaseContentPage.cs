@@ -80,8 +80,7 @@ namespace ElneTo
         public virtual Task Refresh()
         {
             // The default is a finished no-op task; subclasses override it to reload their data.
-            var returnTask = Task.Delay(1);
-            return returnTask;
+            return Task.Delay(1);
         }
 
         public async Task<bool> CheckInternetConnection()
@@ -101,7 +100,7 @@ namespace ElneTo
 
             // The stored token is deleted before any navigation, so a failure during navigation
             // cannot leave the user signed in.
-            DependencyService.Get<IPrefs>().DeleteNamedPrefs("BelbenixPrefs", new string[] { "authTokenKey" });
+            DependencyService.Get<IPrefs>().DeleteNamedPrefs(Common.PrefsName, new string[] { Authentication.AuthTokenKey });
             Common.RunInMainThread(async () =>
             {
                 // This is set before popping to root so pages can tell a logout from an ordinary
@@ -118,7 +117,7 @@ namespace ElneTo
                     var props = new Dictionary<string, string>{
                         { "location", "BaseContentPage's method LogoutUser" }
                     };
-                    Microsoft.AppCenter.Crashes.Crashes.TrackError(e, props);
+                    Crashes.TrackError(e, props);
                 }
                 UserInfo.DeleteCurrentUserInfo();
                 BaseSingletonModel.InvalidateModel(typeof(Threads));
@@ -155,11 +154,11 @@ namespace ElneTo
             HasShownErrorPopup = false;
 
         }
-        public static async Task NavigateTo(INavigation n, Page targetPage)
+        public static async Task NavigateTo(INavigation navigation, Page targetPage)
         {
             try
             {
-                // The n argument is ignored; pages are always pushed onto the Detail stack of the
+                // The navigation argument is ignored; pages are always pushed onto the Detail stack of the
                 // MainPage.
                 await ((MainPage)Application.Current.MainPage).Detail.Navigation.PushAsync(targetPage);
             }catch (Exception e)
@@ -168,27 +167,27 @@ namespace ElneTo
                     { "location", "BaseContentPage's method NavigateTo" },
                     { "pageTryingToNavigateTo", targetPage.GetType().Name }
                 };
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(e, props);
+                Crashes.TrackError(e, props);
             }
         }
 
-        public static async Task GoBackOnePage(ContentPage n)
+        public static async Task GoBackOnePage(ContentPage page)
         {
             try
             {
                 // The root page is never popped, so calling this on a one-page stack does nothing.
-                if (n.Navigation.NavigationStack.Count > 1)
+                if (page.Navigation.NavigationStack.Count > 1)
                 {
-                    await n.Navigation.PopAsync();
+                    await page.Navigation.PopAsync();
                 }
             }
             catch (Exception e)
             {
                 var props = new Dictionary<string, string>{
                     { "location", "BaseContentPage's method GoBackOnePage" },
-                    { "currentPage", n.GetType().Name }
+                    { "currentPage", page.GetType().Name }
                 };
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(e, props);
+                Crashes.TrackError(e, props);
             }
         }
         public static async Task GoBack(ContentPage page, int numPages)

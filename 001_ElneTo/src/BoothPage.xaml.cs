@@ -474,7 +474,7 @@ namespace ElneTo
         /// <summary>
         /// Warning rows have no tap or context actions, so this override does nothing.
         /// </summary>
-        public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions)
+        public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
         {
             return;
         }

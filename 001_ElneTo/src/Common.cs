@@ -68,10 +68,10 @@ namespace ElneTo {
 			// Client exceptions carry the request text and description, so those go to App Center
 			// instead of the plain message.
 			if (e is LandeTorException) {
-                var beE = e as LandeTorException;
+                var apiException = e as LandeTorException;
                 var properties = new Dictionary<string, string> { 
-                { "description", beE.Description },
-                    { "requestAsStr", beE.RequestAsStr },
+                { "description", apiException.Description },
+                    { "requestAsStr", apiException.RequestAsStr },
                 }; 
                 Crashes.TrackError(e, properties); 
 			} else { 
@@ -264,7 +264,7 @@ namespace ElneTo {
 					Children = {
 						new Label {
 							// Page total rounds up, e.g. 25 items at 10 per page shows "1/3".
-							Text = container.CurrPage.ToString () + "/" + Math.Ceiling((double)(container.NumItemsAcrossAllPages / (double)PageContainer<T>.NumItemsInPage)).ToString(),
+							Text = container.CurrPage.ToString () + "/" + Math.Ceiling(container.NumItemsAcrossAllPages / (double)PageContainer<T>.NumItemsInPage).ToString(),
 							HorizontalOptions = LayoutOptions.CenterAndExpand,
 							VerticalOptions = LayoutOptions.CenterAndExpand,
 							TextColor = Common.MediumTextColor,

@@ -59,7 +59,7 @@ namespace ElneTo
             ((ObservableCollection<CommonListViewModel>)listView.ItemsSource).Remove(delete);
         }
 
-        void OnBindingContextChanged(object sender, EventArgs e)
+        void OnCellBindingContextChanged(object sender, EventArgs e)
         {
             base.OnBindingContextChanged();
 

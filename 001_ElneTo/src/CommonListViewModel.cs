@@ -9,7 +9,7 @@ namespace ElneTo
 {
     public abstract class CommonListViewModel : INotifyPropertyChanged
     {
-        public abstract void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions);
+        public abstract void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions);
 
         public static List<KeyValuePair<Action<string>, Photo>> PhotosToDownload = new List<KeyValuePair<Action<string>, Photo>>();
         /// <summary>

@@ -34,7 +34,7 @@ namespace ElneTo {
       // for testing/debugging, to see what values we're getting from native
       amazonId.Text = $"Amazon Device ID: {DependencyService.Get<IAmazonDeviceId>().DeviceId}";
       amazonIdRegisteredWithBelbenix.Text = $"Cloud Id: {NotificationsUtil.GetAmazonDeviceIdRegisteredWithBelbenix()}";
-      appleId.Text = DependencyService.Get<IPrefs>().GetPref("gcmIdUsedToCreateAmazonDeviceIdKey", "NotificationsPrefsName");
+      gcmId.Text = DependencyService.Get<IPrefs>().GetPref("gcmIdUsedToCreateAmazonDeviceIdKey", Common.NotificationsPrefsName);
       authToken.Text = "AuthToken: authTokenKey";
     }
     
@@ -83,8 +83,6 @@ namespace ElneTo {
         }
         else {
           Transactions transactions = await Transactions.GetInstanceAsync();
-          int numSales = transactions.Sales.NumItemsAcrossAllPages;
-          int numOffers = transactions.Offers.NumItemsAcrossAllPages;
           string labelText = transactions.GetNewTransactionsText();
 
           transactionsRow.UpdateText("You have ", labelText, "", Common.OrdersColor);

@@ -7,7 +7,7 @@ namespace ElneTo {
         /// Backs SourceURL, so the URL can be bound; it flows one way, from the binding source into
         /// the view.
         /// </summary>
-        public static readonly BindableProperty DefaultSourceURL =  BindableProperty.Create(
+        public static readonly BindableProperty SourceURLProperty =  BindableProperty.Create(
             propertyName: "SourceURL",
             returnType: typeof(string),
             declaringType: typeof(HybridWebView),
@@ -27,8 +27,8 @@ namespace ElneTo {
         public bool ScrollEnabled { get; set; }
 
         public string SourceURL {
-            get { return (string)GetValue(DefaultSourceURL); }
-            set { SetValue(DefaultSourceURL, value); }
+            get { return (string)GetValue(SourceURLProperty); }
+            set { SetValue(SourceURLProperty, value); }
         }
 
         public string JavascriptToRun { get; set; }

@@ -19,10 +19,10 @@ namespace ElneTo
             NavigationPage.SetHasNavigationBar(this, false);
 
             // Fixed Safebutton area being removed when keyboard displayed (for tabbar bottom)
-            var titlePage = Xamarin.Forms.Application.Current;
+            var app = Xamarin.Forms.Application.Current;
             // Resize mode keeps the bottom safe area when the soft keyboard opens on Android.
-            var IonAndroid = titlePage.On<Xamarin.Forms.PlatformConfiguration.Android>();
-            IonAndroid.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
+            var onAndroid = app.On<Xamarin.Forms.PlatformConfiguration.Android>();
+            onAndroid.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
 
             ApiAuthComplete = false;
 

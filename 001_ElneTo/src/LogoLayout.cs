@@ -14,7 +14,7 @@ namespace ElneTo
 		public LogoLayout(BaseContentPage parentPage)
 		{
 			// Make sure no unwanted sessions are hanging around
-			DependencyService.Get<IPrefs>().DeleteNamedPrefs("BelbenixPrefs", new []{"authTokenKey"});
+			DependencyService.Get<IPrefs>().DeleteNamedPrefs(Common.PrefsName, new []{Authentication.AuthTokenKey});
 
 			// Root AbsoluteLayout, full page
 			var rootAbsLayout = new AbsoluteLayout()
@@ -43,20 +43,20 @@ namespace ElneTo
 			// FOOTER - the footer layout is a child of the root AbsoluteLAyout
 			//-----------------------------------------------
 			// background semi-transparent black
-			var bg2image = new BoxView {
+			var footerBackground = new BoxView {
 				BackgroundColor = Color.Black,
 				Opacity = 0.5
 			};  
-			AbsoluteLayout.SetLayoutFlags(bg2image, AbsoluteLayoutFlags.All);
+			AbsoluteLayout.SetLayoutFlags(footerBackground, AbsoluteLayoutFlags.All);
 			// With All flags, Y=1 pins the box to the bottom, so the dimmed band covers the lowest
 			// quarter of the page.
-			AbsoluteLayout.SetLayoutBounds(bg2image, new Rectangle ( 0, 1, 1, 0.25 ));
-			rootAbsLayout.Children.Add(bg2image);
+			AbsoluteLayout.SetLayoutBounds(footerBackground, new Rectangle ( 0, 1, 1, 0.25 ));
+			rootAbsLayout.Children.Add(footerBackground);
 
 
 			var footerlayout = new StackLayout
 			{
-				Padding = (Thickness)0,
+				Padding = 0,
 				BackgroundColor = Color.Transparent,
 				Opacity = 1
 			};

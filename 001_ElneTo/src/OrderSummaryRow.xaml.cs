@@ -13,15 +13,15 @@ namespace ElneTo
         /// <summary>
         /// Builds one order row from an item; parentPadding is not read here.
         /// </summary>
-        public OrderSummaryRow(int parentPadding, Item i)
+        public OrderSummaryRow(int parentPadding, Item item)
         {
             InitializeComponent();
 
             // A thumbnail with either a local path or a remote URL is loaded, otherwise a bundled
             // camera icon stands in.
-            if (i.ThumbnailPhoto?.LocalPath != null || i.ThumbnailPhoto?.RemoteUrl != null)
+            if (item.ThumbnailPhoto?.LocalPath != null || item.ThumbnailPhoto?.RemoteUrl != null)
             {
-                photo.AddPhotoAsync(i.ThumbnailPhoto, false, false, true).Forget();
+                photo.AddPhotoAsync(item.ThumbnailPhoto, false, false, true).Forget();
             }
             else
             {
@@ -29,19 +29,19 @@ namespace ElneTo
                 photo.AddPhotoAsync(camera, false, false, false).Forget();
             }
 
-            if (i.Title != null && i.Title.Length > 0)
+            if (item.Title != null && item.Title.Length > 0)
             {
-                this.itemTitle.Text = i.Title;
+                this.itemTitle.Text = item.Title;
             }
 
-            if (i.Price != null && i.Price.Length > 0)
+            if (item.Price != null && item.Price.Length > 0)
             {
-                string price = i.Price;
+                string price = item.Price;
 
                 double val;
                 // The server's prices use a dot decimal, so they are parsed with en-US whatever
                 // the device's culture.
-                bool ok = System.Double.TryParse(price, NumberStyles.Number, new CultureInfo("en-US"), out val);
+                bool ok = double.TryParse(price, NumberStyles.Number, new CultureInfo("en-US"), out val);
                 if (ok)
                 {
                     // Formatted with en-US so the symbol and separators never follow the device,

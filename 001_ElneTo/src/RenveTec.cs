@@ -22,7 +22,7 @@ namespace ElneTo
 	public class BmailThreadViewModel : CommonListViewModel
 	{
 
-		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions)
+		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
 		{
 
 			var thread = (Thread)model;
@@ -36,8 +36,8 @@ namespace ElneTo
 			IsNew = thread.ContainsNewEmail;
 			BackgroundColor = thread.ContainsNewEmail ? Color.White : Common.BgColor;
 			OnTap = onTap;
-			ContextAction1 = onContextActions?.Count > 0 ? onContextActions[0] : null;
-			ContextAction2 = onContextActions?.Count > 1 ? onContextActions[1] : null;
+			ContextAction1 = contextActions?.Count > 0 ? contextActions[0] : null;
+			ContextAction2 = contextActions?.Count > 1 ? contextActions[1] : null;
 
 			// Get the photo for the other person in the conversation
 			IsRowIconVisible = true;
@@ -68,7 +68,7 @@ namespace ElneTo
 	public class SaleViewModel : CommonListViewModel
 	{
 
-		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions)
+		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
 		{
 
 			var sale = (Sale)model;
@@ -124,15 +124,15 @@ namespace ElneTo
 			IsNew = false;
 			BackgroundColor = Color.White;
 			OnTap = onTap;
-			ContextAction1 = onContextActions?.Count > 0 ? onContextActions[0] : null;
-			ContextAction2 = onContextActions?.Count > 1 ? onContextActions[1] : null;
+			ContextAction1 = contextActions?.Count > 0 ? contextActions[0] : null;
+			ContextAction2 = contextActions?.Count > 1 ? contextActions[1] : null;
 		}
 	}
 
 	public class OfferViewModel : CommonListViewModel
 	{
 
-		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions)
+		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
 		{
 
 			var offer = (Offer)model;
@@ -173,15 +173,15 @@ namespace ElneTo
 			IsNew = false;
 			BackgroundColor = Color.White;
 			OnTap = onTap;
-			ContextAction1 = onContextActions?.Count > 0 ? onContextActions[0] : null;
-			ContextAction2 = onContextActions?.Count > 1 ? onContextActions[1] : null;
+			ContextAction1 = contextActions?.Count > 0 ? contextActions[0] : null;
+			ContextAction2 = contextActions?.Count > 1 ? contextActions[1] : null;
 		}
 	}
 
 	public class BoothViewModel : CommonListViewModel
 	{
 
-		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> onContextActions)
+		public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
 		{
 
 			var item = (Item)model;
@@ -220,8 +220,8 @@ namespace ElneTo
 			IsNew = false;
 			BackgroundColor = Color.White;
 			OnTap = onTap;
-			ContextAction1 = onContextActions?.Count > 0 ? onContextActions[0] : null;
-			ContextAction2 = onContextActions?.Count > 1 ? onContextActions[1] : null;
+			ContextAction1 = contextActions?.Count > 0 ? contextActions[0] : null;
+			ContextAction2 = contextActions?.Count > 1 ? contextActions[1] : null;
 
 		}
 	}

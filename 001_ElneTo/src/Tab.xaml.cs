@@ -25,7 +25,7 @@ namespace ElneTo
             }
         }
 
-        public void SetSeconaryLabel(string label, Color color)
+        public void SetSecondaryLabel(string label, Color color)
         {
             // An empty label hides the counter, so a count that drops to zero clears it.
             secondaryLabel.IsVisible = label != null && label.Length > 0;

@@ -57,7 +57,7 @@ namespace ElneTo
                 DisplayThreadsAsync(shouldResetListSources: true).Forget();
                 // Tab 0 is Inbox; for example, 3 unread shows "3 new", and zero clears the
                 // subtext.
-                tabs.SetSubTextOfTab(0, (threads.UnreadMessages > 0 ? threads.UnreadMessages.ToString() + " new" : ""));
+                tabs.SetSubTextOfTab((int)Threads.Box.Inbox, (threads.UnreadMessages > 0 ? threads.UnreadMessages.ToString() + " new" : ""));
             });
         }
 
@@ -119,7 +119,7 @@ namespace ElneTo
                         if (t.ContainsNewEmail) {
                             await t.MarkRead();
                         } 
-                    }, onContextActions: new List<MenuItem> { deleteItem });
+                    }, contextActions: new List<MenuItem> { deleteItem });
                     threadModels.Add(model);
                 }
             }

@@ -60,7 +60,7 @@ namespace ElneTo {
 			}catch(Exception e){
 				// On failure the lists stay hidden and the spinner keeps running until the next
 				// successful Refresh.
-				DisplayException($"We were unable to access your transaction information", e);
+				DisplayException("We were unable to access your transaction information", e);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace ElneTo {
 			base.OnAppearing();
 			// Refresh runs on every appearance, so returning from a summary, shipping or message
 			// page reloads both lists.
-			TaskExtensions.Forget(Refresh());
+			Refresh().Forget();
 		}
 
 		// Renders the sales list using the provided list of orders.
@@ -82,7 +82,7 @@ namespace ElneTo {
 			// If there are no sales, set the list to show that there are no sales
 			if (orders.Sales.Items.Count == 0){
 				var noSales = new MissingDataViewModel();
-				noSales.WarningText = $"You have no sales";
+				noSales.WarningText = "You have no sales";
 				sources.Add(noSales);
 			}
 
@@ -107,14 +107,14 @@ namespace ElneTo {
 						// We want to go to an order summary page for the order when clicked
 						onTap: async () => await NavigateTo(Navigation, new OrderSummaryPage(sale)),
 
-						onContextActions: new List<MenuItem>() { menuItem }
+						contextActions: new List<MenuItem>() { menuItem }
 					);
 					sources.Add(vm);
 				}
 
 				// Photos download in the background after the view models exist, so the list shows
 				// before the images arrive.
-				TaskExtensions.Forget(CommonListViewModel.DownloadPhotosAsync());
+				CommonListViewModel.DownloadPhotosAsync().Forget();
 			}
 
 			salesList.SetSource(sources);
@@ -131,7 +131,7 @@ namespace ElneTo {
 			// If there are no offers, set the list to show that there are no offers
 			if (orders.Offers.Items.Count == 0) {
 				var noOffers = new MissingDataViewModel();
-				noOffers.WarningText = $"You have no offers";
+				noOffers.WarningText = "You have no offers";
 				sources.Add(noOffers);
 			}else{
 				// Otherwise, get each of the offers and display that information
@@ -167,7 +167,7 @@ namespace ElneTo {
 							// an offer's menu item is tapped.
 							RenderOrders(shouldRenderAll: false);
 						} catch (Exception ex) {
-							DisplayException($"We were unable to get a list of offers", ex);
+							DisplayException("We were unable to get a list of offers", ex);
 						}
 						HideSpinner();
 					};
@@ -177,12 +177,12 @@ namespace ElneTo {
 						// We want to go the an offer summary page when we're clicked
 						onTap: async () => await NavigateTo(Navigation, new OrderSummaryPage(offer)),
 
-						onContextActions: new List<MenuItem>() { menuItem }
+						contextActions: new List<MenuItem>() { menuItem }
 					);
 					sources.Add(vm);
 				}
 
-				TaskExtensions.Forget(CommonListViewModel.DownloadPhotosAsync());
+				CommonListViewModel.DownloadPhotosAsync().Forget();
 			}
 
 			offersList.SetSource(sources);
@@ -203,7 +203,7 @@ namespace ElneTo {
 						await orders.ReloadAsync();
 						RenderOffers();
 					} catch (Exception e) {
-						DisplayException($"We were unable to access your offers", e);
+						DisplayException("We were unable to access your offers", e);
 					}
 				});
 			}
@@ -216,7 +216,7 @@ namespace ElneTo {
 						await orders.ReloadAsync();
 						RenderSales();
 					} catch (Exception e) {
-						DisplayException($"We were unable to access your sales", e);
+						DisplayException("We were unable to access your sales", e);
 					}
 				});
 			}
@@ -263,7 +263,7 @@ namespace ElneTo {
 						// Changing page goes through a full Refresh, which reloads the data and
 						// redraws both lists and the arrows.
 						orders.Offers.CurrPage = newPageNum;
-						TaskExtensions.Forget(Refresh());
+						Refresh().Forget();
 					}
 				);
 			}
@@ -278,7 +278,7 @@ namespace ElneTo {
 					container: orders.Sales,
 					reloadItems: newPageNum => {
 						orders.Sales.CurrPage = newPageNum;
-						TaskExtensions.Forget(Refresh());
+						Refresh().Forget();
 					}
 				);
 			}	
@@ -293,9 +293,9 @@ namespace ElneTo {
 				"Offers"
 			};
 
-			// There is one empty path per tab, so this list stays the same length as tabNames and
+			// There is one empty subtext per tab, so this list stays the same length as tabNames and
 			// tabActions.
-			List<string> tabImagePaths = new List<string>() {
+			List<string> tabSubtexts = new List<string>() {
 				"",
 				""
 			};
@@ -306,7 +306,7 @@ namespace ElneTo {
 			};
 
 			// Index 1 selects Offers and 0 selects Sales, matching the order of tabNames.
-			orderTabs.ConfigureTabs(tabNames, tabImagePaths, tabActions, Common.OrdersColor, isShowingOffers ? 1 : 0);
+			orderTabs.ConfigureTabs(tabNames, tabSubtexts, tabActions, Common.OrdersColor, isShowingOffers ? 1 : 0);
 		}
 	}
 }

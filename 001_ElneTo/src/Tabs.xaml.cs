@@ -25,7 +25,7 @@ namespace ElneTo
 
         public void SetSubTextOfTab(int i, string subtext)
         {
-            GetTabAt(i).SetSeconaryLabel(subtext, highlightColor);
+            GetTabAt(i).SetSecondaryLabel(subtext, highlightColor);
         }
 
         /// <summary>

@@ -23,12 +23,12 @@ namespace ElneTo
             };
 
             updateContainer.GestureRecognizers.Add(tapGesture);
-            var tapX = new TapGestureRecognizer();
-            tapX.Tapped += (sender, e) => {
+            var deleteTap = new TapGestureRecognizer();
+            deleteTap.Tapped += (sender, e) => {
                 deleteRow();
             };
 
-            x.GestureRecognizers.Add(tapX);
+            deleteArea.GestureRecognizers.Add(deleteTap);
         }
 
         public void UpdateText(string startText, string coloredText, string endText, Color highlightColor)

@@ -23,7 +23,7 @@ namespace ElneTo
             // The button reads "MARK SHIPPED" only while the sale awaits shipping.
             updateTracking.SetText(sale.Status == Transaction.OrderStatus.AwaitingShipping ? "MARK SHIPPED" : "UPDATE TRACKING INFO", Common.OrdersColor);
             updateTracking.OnClicked += async () => {
-                Analytics.TrackEvent("Tapped on 'Mark Shipped'"); ;
+                Analytics.TrackEvent("Tapped on 'Mark Shipped'");
                 indicator.IsRunning = true;
                 try
                 {

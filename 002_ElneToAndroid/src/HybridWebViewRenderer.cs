@@ -99,7 +99,7 @@ namespace ElneTo.Android
                 return;
             }
 
-            if (e.PropertyName == HybridWebView.DefaultSourceURL.PropertyName)
+            if (e.PropertyName == HybridWebView.SourceURLProperty.PropertyName)
             {
                 new global::Android.OS.Handler(Context.MainLooper).Post(
                    new RunLoadURL(this));
