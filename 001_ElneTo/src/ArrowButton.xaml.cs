@@ -23,14 +23,14 @@ namespace ElneTo
                 return;
             }
             
-            defaultText.Text = text; 
-            defaultText.TextColor = newColor;
+            textLabel.Text = text; 
+            textLabel.TextColor = newColor;
         }
 
 
         public Color GetTextColor()
         {
-            return defaultText.TextColor;
+            return textLabel.TextColor;
         }
 
 

@@ -267,13 +267,11 @@ namespace ElneTo
 				{
 					if (item != null)
 					{
-						// Each item gets its own copy so the tap closure opens the right item.
-						var tmpItem = item;
-						var contextActions = GetContextActions(tmpItem);
+						var contextActions = GetContextActions(item);
 						var model = new BoothViewModel();
-						model.ConvertModel(tmpItem, async () =>
+						model.ConvertModel(item, async () =>
 						{
-							await NavigateTo(Navigation, new ItemSummaryPage(tmpItem));
+							await NavigateTo(Navigation, new ItemSummaryPage(item));
 						}, contextActions);
 						ds.Add(model);
 					}
@@ -288,9 +286,9 @@ namespace ElneTo
         private List<MenuItem> GetContextActions(Item item)
         {
 	        var actions = new List<MenuItem>() { GetDeleteContextAction(item) };
-			var reserveItem = GetPublishReserveContext(item);
-			if (reserveItem != null)
-				actions.Add(reserveItem);
+			var publishReserveAction = GetPublishReserveContextAction(item);
+			if (publishReserveAction != null)
+				actions.Add(publishReserveAction);
 
             return actions;
         }
@@ -435,7 +433,7 @@ namespace ElneTo
 			menuItem.SetOnClicked(eh);
 		}
 
-		private MenuItem GetPublishReserveContext(Item item)
+		private MenuItem GetPublishReserveContextAction(Item item)
 		{
 			var pubReserve = new ClearableMenuItem();
 
@@ -476,7 +474,6 @@ namespace ElneTo
         /// </summary>
         public override void ConvertModel(BaseModel model, Action onTap, List<MenuItem> contextActions)
         {
-            return;
         }
 	}
 }

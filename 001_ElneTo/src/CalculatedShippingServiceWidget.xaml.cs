@@ -15,7 +15,7 @@ namespace ElneTo
             // until the XAML loads.
             InitializeComponent();
             Service = service;
-            serviceName.SetText(service.Method.DisplayValue, Color.Black);
+            serviceCheckbox.SetText(service.Method.DisplayValue, Color.Black);
             // Fixed en-US culture so the amount always renders with a dollar sign and two decimals
             // regardless of device locale, e.g. 7.5 becomes "$7.50".
             west.Text = service.CostToWestCoast.ToString("C2", new CultureInfo("en-US"));
@@ -25,22 +25,22 @@ namespace ElneTo
 
         public void SetOnTap(Action onToggleOn, Action onToggleOff)
         {
-            serviceName.SetOnTapped(onToggleOn, onToggleOff);
+            serviceCheckbox.SetOnTapped(onToggleOn, onToggleOff);
         }
 
         public bool IsChecked()
         {
-            return serviceName.IsChecked();
+            return serviceCheckbox.IsChecked();
         }
         public void Uncheck()
         {
             // Passes false to the checkbox, as Check does.
-            serviceName.Uncheck(false);
+            serviceCheckbox.Uncheck(false);
         }
 
         public void Check()
         {
-            serviceName.Check(false);
+            serviceCheckbox.Check(false);
         }
     }
 }

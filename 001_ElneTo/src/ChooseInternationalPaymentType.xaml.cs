@@ -45,7 +45,7 @@ namespace ElneTo {
 
             // Reset the selection so tapping the same row again raises ItemSelected; without it a
             // repeat tap is ignored.
-            if (sender is Xamarin.Forms.ListView listView) {
+            if (sender is ListView listView) {
                 listView.SelectedItem = null;
             }
         }

@@ -52,11 +52,11 @@ namespace ElneTo
 
             // Row index plus one gives the enum value; for example, row 0 becomes 1. This holds
             // only while values run 0, 1, 2… with Unspecified at 0.
-            int indexOf = sizeDescriptions.IndexOf((string)e.SelectedItem) + 1; // + 1 so that our enum takes into account Unspecified
+            int sizeValue = sizeDescriptions.IndexOf((string)e.SelectedItem) + 1; // + 1 so that our enum takes into account Unspecified
 
             // Writes into the caller's DomesticShipping object, so the previous page sees the
             // change without a return value.
-            this.shippingInfo.Size = (PackageSize)indexOf;
+            this.shippingInfo.Size = (PackageSize)sizeValue;
 
             this.Navigation.PopAsync(); //go to the previous page.
         }

@@ -34,15 +34,11 @@ namespace ElneTo
 				methodsContainer.Children.Add(new Divider());
 				foreach (var ship in group.ShippingMethods)
 				{
-					// Copy the loop variable so each click handler keeps its own method; capturing
-					// the foreach variable directly could hand every button the same one on older
-					// C# compilers.
-					var methodForClosure = ship;
 					var shippingMethodButton = new BasicButton
 					{
 						Padding = 10,
 						Text = ship.DisplayValue,
-						TextAlign = Xamarin.Forms.TextAlignment.Start,
+						TextAlign = TextAlignment.Start,
 						FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 						TextColor = Color.Gray,
 						BackgroundColor = Color.White,
@@ -51,7 +47,7 @@ namespace ElneTo
 					// Picking a method writes it back into the calling widget, then returns to
 					// that form.
 					shippingMethodButton.OnClicked += delegate {
-						widget.SetMethod(methodForClosure);
+						widget.SetMethod(ship);
 						Navigation.PopAsync();
 					};
 					methodsContainer.Children.Add(new StackLayout {

@@ -5,12 +5,12 @@ namespace ElneTo {
     using System.Threading.Tasks;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class ConfigureCalculatedShippingPage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ConfigureCalculatedShippingPage : ContentPage {
         
-        private global::ElneTo.DomesticShipping shippingInfo;
+        private DomesticShipping shippingInfo;
         
-        private global::ElneTo.Item item;
+        private Item item;
 
         
         
@@ -20,7 +20,7 @@ namespace ElneTo {
             this.shippingInfo = item.DomesticShipping;
             // Services chosen under another payment type don't apply to calculated shipping, so
             // they are dropped when switching.
-            if ((shippingInfo.PaymentType != ShippingPaymentType.Calculated)) {
+            if (shippingInfo.PaymentType != ShippingPaymentType.Calculated) {
                 shippingInfo.SetShippingPaymentTypeTo(ShippingPaymentType.Calculated);
                 shippingInfo.PaidServices.Clear();
             }
@@ -48,12 +48,12 @@ namespace ElneTo {
                 this.ReturnToItemForm().Forget();
             }
             );
-            navBar.ConfigureRightButton((()=>
+            navBar.ConfigureRightButton(()=>
             {
                 this.SaveChoicesToModel();
                 this.ReturnToItemForm().Forget();
             }
-            ), Common.BoothColor, "DONE");
+            , Common.BoothColor, "DONE");
             calculate.OnClicked += delegate {
                 if (IsConfigComplete()) {
                     if (shippingInfo.Carrier == ShippingCarrier.USPS || shippingInfo.Carrier == ShippingCarrier.Fedex) {
@@ -87,7 +87,7 @@ namespace ElneTo {
         private async Task ReturnToItemForm() {
             // Removes the page directly below this one and then pops, so the user lands two levels
             // back. This assumes at least two pages sit beneath this one on the stack.
-            Navigation.RemovePage(this.Navigation.NavigationStack[(Navigation.NavigationStack.Count - 2)]);
+            Navigation.RemovePage(this.Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
             await Navigation.PopAsync();
         }
 
@@ -98,12 +98,12 @@ namespace ElneTo {
             if (shippingInfo.PaidServices != null && serviceOptions.Children.Count > 0) {
                 shippingInfo.PaidServices.Clear();
             }
-            this.ForEachShippingServiceWidget((widget =>
+            this.ForEachShippingServiceWidget(widget =>
             {
                 if (widget.IsChecked()) {
                     shippingInfo.SetPaidShippingService(widget.Service, -1);
                 }
-            }));
+            });
         }
 
         private void ForEachShippingServiceWidget(Action<CalculatedShippingServiceWidget> action) {
@@ -122,8 +122,8 @@ namespace ElneTo {
             pounds.SetKeyboard(Keyboard.Numeric);
             // If parsing fails, value stays 0. Empty or non-numeric text therefore stores 0 rather
             // than keeping the previous weight.
-            pounds.SetOnTextChanged((e => { double value; double.TryParse(e.NewTextValue, out value); shippingInfo.Pounds = value; }));
-            ounces.SetOnTextChanged((e => { double value; double.TryParse(e.NewTextValue, out value); shippingInfo.Ounces = value; }));
+            pounds.SetOnTextChanged(e => { double value; double.TryParse(e.NewTextValue, out value); shippingInfo.Pounds = value; });
+            ounces.SetOnTextChanged(e => { double value; double.TryParse(e.NewTextValue, out value); shippingInfo.Ounces = value; });
         }
 
         private void UpdateUIToMatchShippingInfo() {
@@ -164,35 +164,35 @@ namespace ElneTo {
         private async Task RequestShippingMethods() {
             this.ShowProgressIndicator();
             // The last category is passed. If Specifics is null, the category argument is null.
-            var options = await ShippingService.GetCalculatedShippingServicesAsync(shippingInfo, item.Specifics?.Categories[(item.Specifics.Categories.Count - 1)].ToString());
+            var options = await ShippingService.GetCalculatedShippingServicesAsync(shippingInfo, item.Specifics?.Categories[item.Specifics.Categories.Count - 1].ToString());
             if (options == null) {
                 // On failure the prompt is shown again and the option list stays hidden and empty.
                 this.HideProgressIndicator(true);
-                await DisplayAlert("Error", ("Sorry, we are unable to calculate shipping for " 
-                                + (shippingInfo.Carrier.DisplayValue + " at this time. You might have more success with a different carrier.")), "Ok");
+                await DisplayAlert("Error", "Sorry, we are unable to calculate shipping for " 
+                                + shippingInfo.Carrier.DisplayValue + " at this time. You might have more success with a different carrier.", "Ok");
             }
             else {
                 this.HideProgressIndicator(false);
                 foreach (var service in options) {
                     var widget = new CalculatedShippingServiceWidget(service);
-                    widget.SetOnTap((() =>
+                    widget.SetOnTap(() =>
                     {
                         int numChecked = 0;
-                        ForEachShippingServiceWidget((control=>
+                        ForEachShippingServiceWidget(control=>
                         {
                             if (control.IsChecked()) {
                                 numChecked++;
                             }
-                        }));
+                        });
                         // By the time this runs, the tapped widget has already toggled, so its new
                         // state is in the count. A fourth check is undone, which keeps the limit
                         // at three.
                         if (numChecked > 3) {
                             widget.Uncheck();
                         }
-                    }), (() =>
+                    }, () =>
                     {
-                    }));
+                    });
                     serviceOptions.Children.Add(widget);
                     // Services already saved on the listing are re-checked, so the previous choice
                     // survives a recalculation.

@@ -84,51 +84,51 @@ namespace ElneTo
 
             // Data is cleared and the page left only when the user picks "Continue". On "Cancel"
             // the user stays here with nothing changed.
-            Func<string, Action, System.Threading.Tasks.Task> warnUserDialog = new Func<string, Action, System.Threading.Tasks.Task>(async (warning, clearData) =>
+            Func<string, Action, System.Threading.Tasks.Task> warnUserDialog = async (warning, clearData) =>
             {
                 if (await DisplayActionSheet(warning, null, null, "Continue", "Cancel") == "Continue")
                 {
                     clearData();
                     await ReturnToItemForm();
                 }
-            });
+            };
 
             // Each unticked-but-configured combination gets its own warning. A missing price is
             // checked only when neither section is unticked-but-configured.
             if (freeUnchecked && !flatUnchecked)
             {
                 string warning = "You have configured free shipping, but did not check it. Do you wish to continue and lose your configuration?";
-                await warnUserDialog(warning, new Action(() => 
+                await warnUserDialog(warning, () => 
                 {
                     item.DomesticShipping.ClearFreeShipping();
-                }));
+                });
             }
             else if (!freeUnchecked && flatUnchecked)
             {
                 string warning = "You have configured flat rate shipping, but did not check it. Do you wish to continue and lose your configuration?";
-                await warnUserDialog(warning, new Action(() => 
+                await warnUserDialog(warning, () => 
                 {
                     item.DomesticShipping.PaidServices.Clear();
-                }));
+                });
             }
             else if (freeUnchecked && flatUnchecked)
             {
                 string warning = "You have configured flat rate and free shipping, but did not check them. Do you wish to continue and lose your configuration?";
-                await warnUserDialog(warning, new Action(() => 
+                await warnUserDialog(warning, () => 
                 {
                     item.DomesticShipping.PaidServices.Clear();
                     item.DomesticShipping.ClearFreeShipping();
-                }));
+                });
             }
             else if (flatRateShipping.IsChecked() && IsFlatRateShippingConfigured() && IsFlatRateMissingCost())
             {
                 string warning = "You have forgotten to set a price for one or more of your flat rate shipping options. Do you wish to continue and lose that shipping option?";
                 // When the user continues, only priced options are saved, so the unpriced ones are
                 // dropped.
-                await warnUserDialog(warning, new Action(() =>
+                await warnUserDialog(warning, () =>
                 {
                     SaveServicesToItem();
-                }));
+                });
             }
             else
             {
@@ -206,11 +206,10 @@ namespace ElneTo
         {
             var flatRateDetails = item.DomesticShipping.GetFlatRateShipping();
             flatRateWidgets = new List<ShippingServiceWidget>();
-            var serviceWidget1 = new ShippingServiceWidget(Navigation, flatRateDetails?.First() == null ? new ShippingService() : flatRateDetails.First());
-            this.flatRateWidgets.Add(serviceWidget1);
+            this.flatRateWidgets.Add(new ShippingServiceWidget(Navigation, flatRateDetails?.First() == null ? new ShippingService() : flatRateDetails.First()));
 
-            var freeShipping = item.DomesticShipping.FreeShippingService;
-            freeWidget = new ShippingServiceWidget(Navigation, freeShipping == null ? new ShippingService() : freeShipping);
+            var freeService = item.DomesticShipping.FreeShippingService;
+            freeWidget = new ShippingServiceWidget(Navigation, freeService == null ? new ShippingService() : freeService);
             // Free shipping has no buyer cost, so that field is hidden.
             freeWidget.HideCostToBuyer();
         }

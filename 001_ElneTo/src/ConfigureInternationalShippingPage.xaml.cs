@@ -53,7 +53,7 @@ namespace ElneTo
                 item.InternationalShipping.SetPaymentType(paymentTypeForAll);
             }
 
-            ConfigureDestinationCheckbox(wordwide, ShippingDestination.Worldwide);
+            ConfigureDestinationCheckbox(worldwide, ShippingDestination.Worldwide);
             ConfigureDestinationCheckbox(africa, ShippingDestination.Africa);
             ConfigureDestinationCheckbox(asia, ShippingDestination.Asia);
             ConfigureDestinationCheckbox(australia, ShippingDestination.Australia);
@@ -115,7 +115,7 @@ namespace ElneTo
             item.InternationalShipping.ClearDestinations();
             // Worldwide sits outside both the continents and countries layouts, so it is checked
             // separately here.
-            if (wordwide.IsChecked())
+            if (worldwide.IsChecked())
             {
                 item.InternationalShipping.AddDestination(ShippingDestination.Worldwide);
             }

@@ -63,14 +63,14 @@ namespace ElneTo
             {
                 // An "ItemAlreadyExists" message means the title clashes; a "task was canceled"
                 // message is treated as a timeout.
-                var popupTitle = ex.Message.Contains("ItemAlreadyExists") ? "Duplicate Title Error" : "Error";
-                var errorLabel = ex.Message.Contains("ItemAlreadyExists")
+                var alertTitle = ex.Message.Contains("ItemAlreadyExists") ? "Duplicate Title Error" : "Error";
+                var errorMessage = ex.Message.Contains("ItemAlreadyExists")
                     ? "You already have an item with the same title so we were unable to duplicate this item. Please enter a different title."
                     : ex.Message.Contains("task was canceled")
                         ? "The request to duplicate your listing timed out. Please try again. "
                         : "The request to duplicate your listing failed: " + ex.Message;
 
-                await DisplayAlert(popupTitle, errorLabel, "Ok");
+                await DisplayAlert(alertTitle, errorMessage, "Ok");
                 // "ItemAlreadyExists" is passed along with the error, so it is handled apart from
                 // other failures when reported.
                 Common.ReportError(ex, new string[] { "ItemAlreadyExists" });

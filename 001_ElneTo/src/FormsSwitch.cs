@@ -78,7 +78,7 @@ namespace ElneTo
             {
                 Text = ToggleState ? TextForOn : TextForOff,
                 TextColor = Color.White,
-                BackgroundColor = Color.FromHex("#5DA900"),
+                BackgroundColor = OnStateColor,
                 FontSize = Util.FontSize(NamedSize.Medium),
 
                 HorizontalOptions = LayoutOptions.CenterAndExpand,

@@ -83,8 +83,7 @@ namespace ElneTo
 
         public void PartialRestoreContentBackgroundColor(double amount)
         {
-            var colourBetween = Util.ColorBetween(SelectedContentBackgroundColor, UnselectedContentBackgroundColor, amount);
-            this.Content.BackgroundColor = colourBetween;
+            this.Content.BackgroundColor = Util.ColorBetween(SelectedContentBackgroundColor, UnselectedContentBackgroundColor, amount);
         }
     }
 }

@@ -1,4 +1,3 @@
-using ElneTo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,8 +27,8 @@ namespace ElneTo {
 			InitializeComponent();
 
 			title.SetBackgroundText("");
-			title.SetTextSize(Xamarin.Forms.Device.GetNamedSize(Xamarin.Forms.NamedSize.Medium, typeof(Label)));
-			title.SetOnTextChanged((Xamarin.Forms.TextChangedEventArgs args) => {
+			title.SetTextSize(Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
+			title.SetOnTextChanged((TextChangedEventArgs args) => {
 				// Entries longer than 80 are cut to the first 80 characters, e.g. a pasted
 				// 95-character title keeps characters 0-79; setting the text fires this handler
 				// again with length 80, which passes.

@@ -191,7 +191,7 @@ namespace ElneTo
                     string paymentType = "Free shipping";
                     // Free shipping goes into the list only when paid services follow, because one
                     // of those takes the button; otherwise free shipping is the button text.
-                    if (shipping.PaidServices != null && shipping.PaidServices.Count() > 0)
+                    if (shipping.PaidServices != null && shipping.PaidServices.Count > 0)
                     {
                         StackLayout serviceLabel = GetShippingServiceLabel(paymentType, shipping.FreeShippingService);
                         chosenDomesticServicesList.Children.Add(serviceLabel);

@@ -31,7 +31,7 @@ namespace ElneTo
 
         public void SetCurrentStep(int stepNumber)
         {
-            switch (Xamarin.Forms.Device.RuntimePlatform)
+            switch (Device.RuntimePlatform)
             {
                 case Device.iOS:
                     // iOS resolves images under the Images folder; Android uses bare resource

@@ -156,7 +156,7 @@ namespace ElneTo
                     // Grab the parent categories in closure
                     int indexForClosure = i;
                     button.SetOnTap(() => {
-                        List<Category> list = new List<Category>(
+                        List<Category> parentCategories = new List<Category>(
                             this.item.Specifics.Categories.Where(
                                 (Category cat) => {
                                     // The categories listed before the tapped one are passed as
@@ -167,7 +167,7 @@ namespace ElneTo
                                 }
                             )
                         );
-                        this.Navigation.PushAsync(new ChooseCategoryPage(this.item, list));
+                        this.Navigation.PushAsync(new ChooseCategoryPage(this.item, parentCategories));
                     });
                 }
             }

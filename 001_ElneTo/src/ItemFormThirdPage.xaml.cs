@@ -54,7 +54,7 @@ namespace ElneTo
             // so we check here again.
             if (item.Specifics.AvailableTraits == null)
             {
-                await AvailableTrait.RequestAndSetTraitsAsync(item, GoBackTo4thRequestingCategories);
+                await AvailableTrait.RequestAndSetTraitsAsync(item, AskToGoBackToCategories);
             }
 
             // A load that ended after the page was left and shown again may have added rows
@@ -133,7 +133,7 @@ namespace ElneTo
         /// <summary>
         /// async void because it is passed as a callback and no caller awaits it.
         /// </summary>
-        async void GoBackTo4thRequestingCategories(string msg)
+        async void AskToGoBackToCategories(string msg)
         {
             var choice = await DisplayActionSheet(msg, "Go back to categories", "Skip this step");
 

@@ -111,11 +111,9 @@ namespace ElneTo
             Photo photo = item.GetRepresentativePhoto();
             if (photo != null)
             {
-#pragma warning disable CS4014
                 // The photo loads in the background so the rest of the summary can fill in without
                 // waiting for it.
                 this.mainPhoto.AddPhotoAsync(photo, isMain: false, shouldShowDelete: false, shouldMakeSquare: true).Forget();
-#pragma warning restore CS4014
             }
             else
             {
@@ -266,7 +264,7 @@ namespace ElneTo
         {
             this.duplicateButton.SetText("DUPLICATE LISTING", Color.Black);
 
-            this.duplicateButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
+            this.duplicateButton.OnClicked += async () =>
             {
                 // The overlay blocks the page while the duplicate popup is open and is hidden
                 // again once the push returns.
@@ -275,14 +273,14 @@ namespace ElneTo
                 await Navigation.PushPopupAsync(new DuplicateListingPopup(item), true);
 
                 this.indicatorForActions.IsVisible = false;
-            });
+            };
         }
 
         private void SetUpDeleteListingButton()
         {
             this.deleteButton.SetText("DELETE LISTING", Color.Red);
 
-            this.deleteButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
+            this.deleteButton.OnClicked += async () =>
             {
                 try
                 {
@@ -305,7 +303,7 @@ namespace ElneTo
                     Common.ReportError(e);
                     DisplayException("Unable to delete this listing", e);
                 }
-            });
+            };
         }
 
         private void SetUpReservePublishButton()
@@ -316,7 +314,7 @@ namespace ElneTo
             {
                 this.reservePublishButton.SetText("RESERVE LISTING", Color.Black);
 
-                this.reservePublishButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
+                this.reservePublishButton.OnClicked += async () =>
                 {
                     Item.Status statusBefore = item.ItemStatus;
                     try
@@ -338,13 +336,13 @@ namespace ElneTo
                         Common.ReportError(e);
                         DisplayException("Unable to publish this item", e);
                     }
-                });
+                };
             }
             else if (item.ItemStatus == Item.Status.ReadyToPost || item.ItemStatus == Item.Status.Reserved)
             {
                 this.reservePublishButton.SetText("PUBLISH FOR-SALE", Color.Black);
 
-                this.reservePublishButton.OnClicked += new OutlinedButton.OnClickedDelegate(async () =>
+                this.reservePublishButton.OnClicked += async () =>
                 {
                     Item.Status statusBefore = item.ItemStatus;
                     try
@@ -376,7 +374,7 @@ namespace ElneTo
                         Common.ReportError(e);
                         DisplayException("Unable to publish this item", e);
                     }
-                });
+                };
             }
             else
             {

@@ -42,8 +42,8 @@ namespace ElneTo
                         if (image != null && image.Path != null)
                         {
                             // The resized copy's path, not the original, reaches the handler.
-                            var resizeImage = DependencyService.Get<IImageUtil>().ResizeAndSave(image.Path, 1000);
-                            newList.Add(new Photo(resizeImage.Path, false));
+                            var resizedImage = DependencyService.Get<IImageUtil>().ResizeAndSave(image.Path, 1000);
+                            newList.Add(new Photo(resizedImage.Path, false));
                         }
                     }
                     handleChosenPhotos(newList);

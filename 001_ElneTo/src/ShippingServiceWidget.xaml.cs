@@ -31,10 +31,10 @@ namespace ElneTo
                 }
             } else
             {
-                shippingMethods.SetText("Select a shipping method", Color.Gray);
+                shippingMethodButton.SetText("Select a shipping method", Color.Gray);
             }
 
-            shippingMethods.SetOnTap(() => 
+            shippingMethodButton.SetOnTap(() => 
             {
                 navigation.PushAsync(new ChooseShippingMethodPage(this));
             });
@@ -57,7 +57,7 @@ namespace ElneTo
             if (method == null)
                 return;
 
-            shippingMethods.SetText(method.DisplayValue, Color.Black);
+            shippingMethodButton.SetText(method.DisplayValue, Color.Black);
             service.Method = method;
         }
 

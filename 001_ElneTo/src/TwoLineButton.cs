@@ -22,13 +22,13 @@ namespace ElneTo
 
         private Frame FramedLabelStack;
 
-        public double ButtonWidthREqusted;
-        public Xamarin.Forms.Color ButtonBackgroundColor { get => FramedLabelStack.BackgroundColor; set => FramedLabelStack.BackgroundColor = value; }
+        public double ButtonWidthRequested;
+        public Color ButtonBackgroundColor { get => FramedLabelStack.BackgroundColor; set => FramedLabelStack.BackgroundColor = value; }
 
         /// <summary>
         /// The getter reports only the first line's colour; the setter paints both lines.
         /// </summary>
-        public Xamarin.Forms.Color TextColor { get => Label1.TextColor; set { Label1.TextColor = value; Label2.TextColor = value; } }
+        public Color TextColor { get => Label1.TextColor; set { Label1.TextColor = value; Label2.TextColor = value; } }
 
         #endregion
 
