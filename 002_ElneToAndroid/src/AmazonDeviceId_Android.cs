@@ -22,7 +22,7 @@ namespace ElneTo.Android
 				lock (onAccessDeviceIdMutex)
 				{
 					Prefs_Android prefs = new Prefs_Android();
-					return prefs.GetPref(currAmazonDeviceIdKey, "NotificationsPrefsName");
+					return prefs.GetPref(currAmazonDeviceIdKey, Common.NotificationsPrefsName);
 				}
 			}
 		}
@@ -32,12 +32,11 @@ namespace ElneTo.Android
 			Util.Debug($"Created AmazonDeviceID with: {platformSpecificCloudId}");
 			try
 			{
-				var createDeviceIdTask = new AwsClient_Android().CreateAmazonDeviceIdAsync(platformSpecificCloudId);
-				var deviceId = await createDeviceIdTask;
+				var deviceId = await new AwsClient_Android().CreateAmazonDeviceIdAsync(platformSpecificCloudId);
 				lock (onAccessDeviceIdMutex)
 				{
 					Prefs_Android prefs = new Prefs_Android();
-					prefs.SavePref(currAmazonDeviceIdKey, deviceId, "NotificationsPrefsName");
+					prefs.SavePref(currAmazonDeviceIdKey, deviceId, Common.NotificationsPrefsName);
 					// Only one saved callback is kept; a later RunWhenDeviceIdIsSaved call replaces
 					// it.
 					if (onDeviceIdSaved != null)
@@ -48,7 +47,7 @@ namespace ElneTo.Android
 			}
 			catch
 			{
-				HandleDeviceIdBeingUnattainable($"Amazon was unable to return an Amazon Device ID (endpoint)");
+				HandleDeviceIdBeingUnattainable("Amazon was unable to return an Amazon Device ID (endpoint)");
 			}
 		}
 
@@ -61,7 +60,7 @@ namespace ElneTo.Android
 		public void EnsureDeviceIdIsEnabled(global::Android.Content.Context context, int currAppVersion)
 		{
 			var deviceId = DeviceId;
-			new AwsClient_Android().IsAmazonDeviceIdEnabled(deviceId).ContinueWith((task) =>
+			new AwsClient_Android().GetAmazonDeviceIdAttributes(deviceId).ContinueWith((task) =>
 			{
 				// A null result is treated as "endpoint deleted": all notification prefs are
 				// cleared and registration restarts.
@@ -70,7 +69,7 @@ namespace ElneTo.Android
 					//if it seems to have been deleted while the app was off, then regenerate a new gcm ID, AWS device-id, etc.
 					lock (onAccessDeviceIdMutex)
 					{
-						new Prefs_Android().DeleteNamedPrefs("NotificationsPrefsName");
+						new Prefs_Android().DeleteNamedPrefs(Common.NotificationsPrefsName);
 						//restart registration process
 						Register(context, currAppVersion, false);
 					}
@@ -81,7 +80,7 @@ namespace ElneTo.Android
 					{
 						// Clearing only the GCM ID keeps the Amazon device ID, so the service
 						// updates the existing endpoint instead of creating one.
-						GoogleCloudMessagingUtil.SaveGcmIdToPrefs(null as string);
+						GoogleCloudMessagingUtil.SaveGcmIdToPrefs(null);
 						//restart registration process
 						Register(context, currAppVersion, false);
 					}

@@ -21,7 +21,7 @@ namespace ElneTo.Android
 			return (await snsClient.CreatePlatformEndpointAsync(request)).EndpointArn;
 		}
 
-		public async Task<Dictionary<string, string>> IsAmazonDeviceIdEnabled(string deviceId)
+		public async Task<Dictionary<string, string>> GetAmazonDeviceIdAttributes(string deviceId)
 		{
 			using var snsClient = GetSnsClient();
 

@@ -84,8 +84,6 @@ namespace ElneTo.Android
 			var context = Context;
 			var outerLayout = new RelativeLayout(context) { Id = global::Android.Views.View.GenerateViewId() };
 			outerLayout.LayoutParameters = new RelativeLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
-
-			outerLayout.LayoutParameters = new RelativeLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
 			// Padding values are used as raw pixels, not converted from dp.
 			outerLayout.SetPadding((int)formsButton.Padding.Left, (int)formsButton.Padding.Top, (int)formsButton.Padding.Right, (int)formsButton.Padding.Bottom);
 
@@ -134,7 +132,7 @@ namespace ElneTo.Android
 			return new NativeButtonInfo(outerLayout, imageView, textView);
 		}
 
-		void SetLeftIcon(FileImageSource leftIconPath, ImageView image)
+		void SetLeftIcon(FileImageSource leftIcon, ImageView image)
 		{
 			// The parameters are ignored; the icon always comes from formsButton.LeftIcon and is
 			// drawn into the given view.
@@ -150,7 +148,7 @@ namespace ElneTo.Android
 				}
 				catch
 				{
-					drawable = Drawable.CreateFromPath((string)formsButton.LeftIcon.File);
+					drawable = Drawable.CreateFromPath(formsButton.LeftIcon.File);
 				}
 
 				image.SetImageDrawable(drawable);
@@ -161,14 +159,14 @@ namespace ElneTo.Android
 		{
 			var backgroundColor = GetAndroidColor(bgColor);
 
-			Func<int, int> getColor = (int component) =>
+			Func<int, int> darken = (int component) =>
 			{
 				// The pressed shade darkens each channel by 30, clamped at 0; for example (40, 20,
 				// 200) becomes (10, 0, 170).
 				return Math.Max(0, component - 30);
 			};
 
-			var backgroundColorPressed = new global::Android.Graphics.Color(getColor((int)backgroundColor.R), getColor((int)backgroundColor.G), getColor((int)backgroundColor.B));
+			var backgroundColorPressed = new global::Android.Graphics.Color(darken(backgroundColor.R), darken(backgroundColor.G), darken(backgroundColor.B));
 
 			layout.SetBackgroundColor(backgroundColor);
 

@@ -13,7 +13,7 @@ namespace ElneTo.Android
 		static bool IsAppVersionTheSameAsPrevious(int currAppVersion)
 		{
 			var prefs = new Prefs_Android();
-			var prevAppVersion = prefs.GetIntPref(appVersionKey, "NotificationsPrefsName");
+			var prevAppVersion = prefs.GetIntPref(appVersionKey, Common.NotificationsPrefsName);
 			return currAppVersion == prevAppVersion;
 		}
 
@@ -26,7 +26,7 @@ namespace ElneTo.Android
 			//make sure both our GCM ID and Amazon device ID exist...
 			//If not then go through the registration process
 			var prefs = new Prefs_Android();
-			var gcmIdUsedToCreateAmazonDeviceId = prefs.GetPref(gcmIdUsedToCreateAmazonDeviceIdKey, "NotificationsPrefsName");
+			var gcmIdUsedToCreateAmazonDeviceId = prefs.GetPref(gcmIdUsedToCreateAmazonDeviceIdKey, Common.NotificationsPrefsName);
 
 			var deviceIdObj = new AmazonDeviceId_Android();
 			var amazonDeviceId = deviceIdObj.DeviceId;
@@ -54,18 +54,18 @@ namespace ElneTo.Android
 			var prefs = new Prefs_Android();
 			// This wipes the whole notifications prefs file, which holds the GCM ID, the saved app
 			// version and the Amazon device ID, so the next Register starts from scratch.
-			prefs.DeleteNamedPrefs("NotificationsPrefsName");
+			prefs.DeleteNamedPrefs(Common.NotificationsPrefsName);
 		}
 
 		public static void SaveGcmIdToPrefs(string id)
 		{
 			Prefs_Android prefs = new Prefs_Android();
-			prefs.SavePref(gcmIdUsedToCreateAmazonDeviceIdKey, id, "NotificationsPrefsName");
+			prefs.SavePref(gcmIdUsedToCreateAmazonDeviceIdKey, id, Common.NotificationsPrefsName);
 			// The saved version is read here rather than passed in, so a null ID still marks the
 			// current version as seen.
 			var currAppVersion = MainActivity.GetAppVersion(global::Android.App.Application.Context);
 
-			prefs.SaveIntPref(appVersionKey, currAppVersion, "NotificationsPrefsName");
+			prefs.SaveIntPref(appVersionKey, currAppVersion, Common.NotificationsPrefsName);
 		}
 
 		public static bool IsPlayServicesAvailable(global::Android.Content.Context context)

@@ -75,11 +75,11 @@ namespace ElneTo.Android
             FormsWebView = e.NewElement;
             NativeWebView = new global::Android.Webkit.WebView(Context);
             NativeWebView.LayoutParameters = new global::Android.Widget.LinearLayout.LayoutParams(
-                -1, -1, 1f);
+                global::Android.Views.ViewGroup.LayoutParams.MatchParent, global::Android.Views.ViewGroup.LayoutParams.MatchParent, 1f);
 
             NativeWebView.Settings.JavaScriptEnabled = true;
 #if DEBUG
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
             }
@@ -112,10 +112,10 @@ namespace ElneTo.Android
             HybridWebView formsWebView;
             HybridWebViewRenderer renderer;
 
-            public Client(HybridWebViewRenderer webHybrid, HybridWebView hybridWebView, string javascriptToRun)
+            public Client(HybridWebViewRenderer renderer, HybridWebView hybridWebView, string javascriptToRun)
             {
                 formsWebView = hybridWebView;
-                renderer = webHybrid;
+                this.renderer = renderer;
                 this.javascriptToRun = javascriptToRun;
             }
 

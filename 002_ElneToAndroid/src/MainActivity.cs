@@ -42,7 +42,7 @@ namespace ElneTo.Android
 
             // Locale.Category needs API 24, so on 23 and below App.Language keeps whatever value
             // it already had.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt > 23)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.M)
                 App.Language = Locale.GetDefault(Locale.Category.Display).Language;
 
             App.IsAndroid = true;
@@ -55,7 +55,7 @@ namespace ElneTo.Android
 
             // Runtime permission requests exist only from API 23; older versions grant them at
             // install.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 GetPermissions();
 
             // Popup, screen metrics and device info are set before LoadApplication so App can read

@@ -21,11 +21,10 @@ namespace ElneTo.Android
 
 			if (e.OldElement == null)
 			{
-				var control = Control;
 
 				// The cast throws unless this renderer is attached only to MeasuredLabel elements.
 				MeasuredLabel formsLabel = (MeasuredLabel)e.NewElement;
-				formsLabel.ActualWidth = GetTextWidth(control);
+				formsLabel.ActualWidth = GetTextWidth(Control);
 			}
 		}
 
@@ -37,7 +36,7 @@ namespace ElneTo.Android
 			// A null Text throws here. The bounds are the tight ink box of the glyphs, not the
 			// advance width.
 			textPaint.GetTextBounds(text, 0, text.Length, bounds);
-			return ((int)Math.Ceiling(ConvertPixelsToDp(bounds.Width())));
+			return (int)Math.Ceiling(ConvertPixelsToDp(bounds.Width()));
 		}
 
 		static float ConvertPixelsToDp(float px)
